@@ -1,0 +1,24 @@
+using UnityEngine;
+
+public class PlayerInvertSprite : MonoBehaviour {
+	
+	private PlatformController pc;
+	Vector3 sLeft = new Vector3(-1, 1, 1);
+	Vector3 sRight = new Vector3(1, 1, 1);
+	
+	// Use this for initialization
+	void Start () {
+		pc = GetComponentInParent<PlatformController>();
+	}
+	
+	// Update is called once per frame
+	void Update () {
+
+		// Any facing value other than 1 shows the sprite mirrored.
+		if (pc.FACING_DIR == 1)
+			transform.localScale = sRight;
+		else
+			transform.localScale = sLeft;
+		
+	}
+}
