@@ -68,9 +68,9 @@ public class Circle : Hitbox
     private bool CollideMask(Mask other)
     {
 
-        var distanceX = Mathf.Abs(parent.x + _x + _radius - other.parent.x -
+        var distanceX = Mathf.Abs(parent.x + _x + _radius - (other.parent.x - other.parent.originX) -
         other.parent.width * 0.5f);
-        var distanceY = Mathf.Abs(parent.y + _y + _radius - other.parent.y -
+        var distanceY = Mathf.Abs(parent.y + _y + _radius - (other.parent.y - other.parent.originY) -
         other.parent.height * 0.5f);
 
         // Centres further apart than half-size plus radius on either axis cannot touch.

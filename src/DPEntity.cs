@@ -456,6 +456,8 @@ public class DPEntity : MonoBehaviour
             else
                 MoveBy(_x - this.x, _y - this.y, solidTypes, true);
         }
+        else
+            MoveBy(x, y);
     }
 
     /// <summary>

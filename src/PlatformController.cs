@@ -985,6 +985,8 @@ public class PlatformController : MonoBehaviour
 							}
 					}
 			}
+		else
+			AtivaTolerancia = false;
 		
 		deltaMovement.x = deltaMovement.y = 0;
 	}

@@ -359,7 +359,7 @@ public class ShootArrowPress : MonoBehaviour {
                 if( onShoot != null )
                     onShoot(config);
 
-                bool isCharged = timeDiff >= config.PercToCharge;
+                bool isCharged = useCharge && timeDiff >= config.PercToCharge;
                 if( onShootCharged != null && isCharged )
                     onShootCharged(config);
 

@@ -257,7 +257,7 @@ public class SpriteBatch : MonoBehaviour
     {
         foreach (DPEntity e in DPEngine.entities)
         {
-            if (e.visible && e.spriteBatch == this && e.graphic != null)
+            if (e.visible && e.isActiveAndEnabled && e.spriteBatch == this && e.graphic != null)
             {
                 e.graphic.spriteBatch = this;
                 e.graphic.Render(e.x, e.y, e.layer, e);
@@ -309,6 +309,7 @@ public class SpriteBatch : MonoBehaviour
         if (texObj == null)
         {
             Debug.LogError("Textura Não Encontrada no Atlas: " + customTexture);
+            return;
         }
 
         float x1 = x;
@@ -467,6 +468,7 @@ public class SpriteBatch : MonoBehaviour
         if (texObj == null)
         {
             Debug.LogError("Textura Não Encontrada no Atlas: " +name);
+            return;
         }
         float x1 = x;
         float y1 = y;
@@ -614,6 +616,7 @@ public class SpriteBatch : MonoBehaviour
         if (texObj == null)
         {
             Debug.LogError("Textura Não Encontrada no Atlas: " + customTexture);
+            return;
         }
         v[0].x = x1;
         v[0].y = y1;
@@ -756,6 +759,7 @@ public class SpriteBatch : MonoBehaviour
         if (frame == null)
         {
             Debug.LogError("Textura Não Encontrada no Atlas: " + name);
+            return;
         }
 
         

@@ -152,6 +152,20 @@ public class EntityJobsTests : SceneTest
         }
     }
 
+    [Fact]
+    public void A_circle_meets_a_box_where_its_origin_puts_it()
+    {
+        Engine();
+        DPEntity ball = Entity("Ball", "ball", 300, 0, 20, 20, false);
+        ball.mask = new Circle(10);
+        ball.gameObject.SetActive(true);
+        DPEntity box = Entity("Box", "box", 315, 22, 10, 10);
+        box.CenterOrigin();
+        Assert.Same(box, ball.Collide("box", 300, 0));
+        box.SetOrigin(0, 0);
+        Assert.Null(ball.Collide("box", 300, 0));
+    }
+
     [Theory]
     [InlineData(9, 3, 1, 0)]
     [InlineData(3, -3, 0, -1)]
@@ -213,6 +227,17 @@ public class EntityJobsTests : SceneTest
         else
             m.MoveBy(10, 4, Solid, true);
         Assert.Equal(new Vector3(endX, 4, 0), m.transform.position);
+    }
+
+    [Fact]
+    public void Line_moves_without_solid_types_move_freely()
+    {
+        Engine();
+        DPEntity m = Entity("M", "player", 50, 40, 2, 2);
+        m.MoveByBraseham2(20, 5);
+        Assert.Equal(new Vector3(70, 45, 0), m.transform.position);
+        m.MoveByBraseham(-20, -5);
+        Assert.Equal(new Vector3(50, 40, 0), m.transform.position);
     }
 
     [Theory]
@@ -388,6 +413,32 @@ public class EntityJobsTests : SceneTest
         Assert.Equal(32f, QuadWidth(mesh, 0));
         Assert.Equal(8f, QuadWidth(mesh, 1));
         Assert.Equal(new Vector4(1, 0, 0, 1), mesh.tangents[0]);
+    }
+
+    [Theory]
+    [InlineData("missing frame")]
+    [InlineData("deactivated")]
+    [InlineData("disabled")]
+    public void The_batch_skips_missing_frames_and_inactive_entities_and_draws_the_rest(string how)
+    {
+        Camera cam;
+        SpriteBatch batch = EngineWithBatch(out cam);
+        Drawn("Hero", 10, 20, Anim("idle", 0.2f, true, "player"));
+        DPEntity other = Drawn("Other", 0, 0, Anim("idle", 0.2f, true, how == "missing frame" ? "missing" : "white"));
+        if (how == "deactivated")
+            other.gameObject.SetActive(false);
+        if (how == "disabled")
+            other.enabled = false;
+        if (how == "missing frame")
+        {
+            batch.DrawRect(0, 0, 1, 1, Color.white, 0, 1, "missing.png");
+            batch.DrawSprite(0, 0, 1, 1, Color.white, "missing.png");
+            batch.DrawPolygon(0, 0, 1, 0, 1, 1, 0, 1, Color.white, 0, 1, "missing.png");
+        }
+        UnityHost.Step();
+        Vector3[] v = Drawing(batch).vertices;
+        Assert.Equal(4, v.Length);
+        Assert.Equal(new Vector3(26, 52, 0), v[3]);
     }
 
     [Theory]

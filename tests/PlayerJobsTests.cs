@@ -75,11 +75,14 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Theory]
-    [InlineData(5, 1)]
-    [InlineData(20, 0)]
-    public void J21_coyote_time_keeps_a_jump_for_a_moment_after_the_ground_goes(int framesAfter, int expectedJumps)
+    [InlineData(5, 1, false)]
+    [InlineData(20, 0, false)]
+    [InlineData(5, 1, true)]
+    public void J21_coyote_time_keeps_a_jump_for_a_moment_after_the_ground_goes(int framesAfter, int expectedJumps, bool jumpedBefore)
     {
         PlatformController pc = Standing();
+        if (jumpedBefore)
+            Peak(pc, 70, 70);
         int jumps = 0;
         pc.OnStartJump += () => jumps++;
         DPEngine.TypeFirst("level").collidable = false;

@@ -194,6 +194,21 @@ public class WeaponJobsTests : SceneTest
     }
 
     [Fact]
+    public void Auto_shots_stay_uncharged_however_long_the_game_has_run()
+    {
+        WeaponConfig bow = Weapon("Bow", WeaponType.AUTO_MODE, 3, 5);
+        bow.ChargedArrowPrefab = null;
+        ShootArrowPress s = Archer(bow);
+        int charged = 0;
+        s.onShootCharged += c => charged++;
+        UnityHost.Step(70);
+        Hold(KeyCode.X);
+        UnityHost.Step();
+        Assert.Equal(0, charged);
+        Assert.Equal("Arrow(Clone)", Arrows()[0].name);
+    }
+
+    [Fact]
     public void J28_spread_centres_NumArrows_on_the_aim_and_recoil_pushes_back()
     {
         WeaponConfig bow = Weapon("Bow", WeaponType.AUTO_MODE, 3, 5);
