@@ -145,6 +145,14 @@ public class ArrowMovement : MonoBehaviour
         angle = tmpRotation;
         spriteTransform.localRotation = Quaternion.Euler(0,0,tmpRotation);
         
+        // Fractions of a pixel are carried to the next step, so slow components still move.
+        _moveX += velMoveX;
+        _moveY += velMoveY;
+        velMoveX = Mathf.Round(_moveX);
+        velMoveY = Mathf.Round(_moveY);
+        _moveX -= velMoveX;
+        _moveY -= velMoveY;
+
         // calcula para onde a flecha vai
 		Vector3 startPos = transf.position;
 		Vector3 targetPos = new Vector3( startPos.x + velMoveX, startPos.y + velMoveY, 0 );

@@ -23,6 +23,21 @@ public class BlitRT : MonoBehaviour
 		mr1.sharedMaterial.mainTexture = cam.targetTexture;
 	}
 
+	// The screen can be read only while rendering, so F2 is taken once this camera has drawn.
+	void OnPostRender()
+	{
+		if (Input.GetKeyDown(KeyCode.F2))
+		{
+			var a = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
+			a.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
+			var imgAsPng = a.EncodeToPNG();
+			Destroy(a);
+			string path = "test2.png";
+			File.WriteAllBytes(path, imgAsPng);
+			Debug.Log(string.Format("Took screenshot to: {0}", path));
+		}
+	}
+
 
 	void Update()
 	{
@@ -37,17 +52,8 @@ public class BlitRT : MonoBehaviour
 			a.ReadPixels(new Rect(0, 0, TargetWidth, TargetHeight), 0, 0);
 			RenderTexture.active = null;
 			var imgAsPng = a.EncodeToPNG();
+			Destroy(a);
 			string path = "test.png";
-			File.WriteAllBytes(path, imgAsPng);
-			Debug.Log(string.Format("Took screenshot to: {0}", path));
-		}
-	
-		if (Input.GetKeyDown(KeyCode.F2))
-		{
-			var a = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
-			a.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
-			var imgAsPng = a.EncodeToPNG();
-			string path = "test2.png";
 			File.WriteAllBytes(path, imgAsPng);
 			Debug.Log(string.Format("Took screenshot to: {0}", path));
 		}

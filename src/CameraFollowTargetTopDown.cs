@@ -59,11 +59,11 @@ public class CameraFollowTargetTopDown : MonoBehaviour {
 	}
 	void GridCamera(){
 		
-		// Integer division picks the cell: x 350 with size 160 gives cell 2, origin 320, centre
-		// 400.
-		int gridRow = Mathf.RoundToInt(target.position.x +Offset.x)/GridSizeX;
+		// Flooring picks the cell, below zero too: x 350 with size 160 gives cell 2, origin 320,
+		// centre 400; x -10 gives cell -1, origin -160.
+		int gridRow = Mathf.FloorToInt(Mathf.RoundToInt(target.position.x +Offset.x)/(float)GridSizeX);
 		gridRow*=GridSizeX;
-		int gridCol= Mathf.RoundToInt(target.position.y+Offset.y)/GridSizeY;
+		int gridCol= Mathf.FloorToInt(Mathf.RoundToInt(target.position.y+Offset.y)/(float)GridSizeY);
 		gridCol*=GridSizeY;
 		
 		Vector3 targetpos= new Vector3(gridRow,gridCol,transform.position.z);

@@ -115,7 +115,7 @@ public class CameraPlayerTarget : MonoBehaviour {
 		return acm/last.Count;
 	}
 	
-	void OnDrawGizmo(){
+	void OnDrawGizmos(){
 		Gizmos.color = Color.green;
 		Gizmos.DrawWireSphere(transform.position,4);
 		

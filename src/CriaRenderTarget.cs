@@ -34,6 +34,7 @@ public class CriaRenderTarget : MonoBehaviour
 		if ( currWidth != lastWidth || currHeight != lastHeight )
 		{
 			// update RenderTexture
+			Destroy(rt);
 			rt = new RenderTexture(Screen.width / Reduction, Screen.height / Reduction, 0);
 			rt.isPowerOfTwo = false;
 			camera.targetTexture = rt;

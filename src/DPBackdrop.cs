@@ -16,6 +16,7 @@ public class DPBackdrop : MonoBehaviour {
 	public float RectHeight=1.0f;
 	public Texture2D Image;
 	private Mesh mesh;
+	private Material mat;
 	
 	// Use this for initialization
 	void Awake () {
@@ -25,7 +26,7 @@ public class DPBackdrop : MonoBehaviour {
 		transform.position = new Vector3(Mathf.Floor(t.x),Mathf.Floor(t.y),Mathf.Floor(t.z));
 		MeshRenderer meshRenderer= GetComponent<MeshRenderer>();
 		// Each instance gets its own material, so per-backdrop scroll values do not affect others.
-		meshRenderer.sharedMaterial = new Material(Shader.Find("DP/BackdropTexture"));
+		meshRenderer.sharedMaterial = mat = new Material(Shader.Find("DP/BackdropTexture"));
 		// Higher depth lowers the render queue, so it draws earlier and sits behind.
 		meshRenderer.sharedMaterial.renderQueue = 1000-depth;
 		meshRenderer.sharedMaterial.mainTexture = Image;
@@ -36,6 +37,11 @@ public class DPBackdrop : MonoBehaviour {
 		
 		SetupMesh();
 		
+	}
+	
+	void OnDestroy () {
+		DestroyImmediate(mat);
+		DestroyImmediate(mesh);
 	}
 	
 	// Update is called once per frame

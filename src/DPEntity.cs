@@ -128,7 +128,11 @@ public class DPEntity : MonoBehaviour
     public void OnDestroy()
     {
         if (!Application.isPlaying)
+        {
+            DestroyImmediate(mesh);
+            DestroyImmediate(material);
             return;
+        }
         
         DPEngine.RemoveEntity(this);
     }
@@ -717,7 +721,7 @@ public class DPEntity : MonoBehaviour
     void SetupGraphics()
     {
         if(spriteBatch == null)
-            spriteBatch = FindObjectOfType(typeof(DPEntity)) as SpriteBatch;
+            spriteBatch = FindObjectOfType(typeof(SpriteBatch)) as SpriteBatch;
 
         if (Frames != null && Frames.Count > 0)
         {

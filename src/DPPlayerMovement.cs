@@ -225,7 +225,8 @@ public class DPPlayerMovement : MonoBehaviour
 	
 	bool CheckDoubleTap(KeyCode key, KeyCode key2)
 	{
-		if(!onDash && tapped)
+		// A tap is kept until a physics step has had the chance to start its dash.
+		if(!onDash && tapped && Time.time - lastPressedTime >= Time.fixedDeltaTime)
 		{
 			tapped = false;
 		}
@@ -258,7 +259,7 @@ public class DPPlayerMovement : MonoBehaviour
 
 	bool CheckDoubleTap2(KeyCode key, KeyCode key2)
 	{
-		if(!onDash && tapped2)
+		if(!onDash && tapped2 && Time.time - lastPressedTime2 >= Time.fixedDeltaTime)
 		{
 			tapped2 = false;
 		}

@@ -75,6 +75,13 @@ public class DPScreenTexture : MonoBehaviour
         _ren.sortingLayerName = "Fade";
     }
 
+    void OnDestroy()
+    {
+        DestroyImmediate(tex);
+        DestroyImmediate(mat);
+        DestroyImmediate(mesh);
+    }
+
     void Update()
     {
         if(!autoUpdate)

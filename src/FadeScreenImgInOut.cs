@@ -66,6 +66,14 @@ public class FadeScreenImgInOut : MonoBehaviour {
         easeFunc = Tools.getEase(easingType);
     }
 
+    private void OnDestroy()
+    {
+        if (ImageBg == null)
+            DestroyImmediate(mat.GetTexture("_ImgTex"));
+        DestroyImmediate(mat);
+        DestroyImmediate(mesh);
+    }
+
     private void Update()
     {
         if (!autoUpdate)

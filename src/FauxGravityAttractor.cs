@@ -70,8 +70,8 @@ public class FauxGravityAttractor : MonoBehaviour
             }
         }
 
-        // If no ray hits, counter is 0 and this divides by zero.
-        normalSum = normalSum / counter;
+        // If no ray hits, the body is pulled toward the attractor's centre.
+        normalSum = counter > 0 ? normalSum / counter : bodyTransform.position - transform.position;
         gravityUp = normalSum;
         gravityUp.Normalize();
 

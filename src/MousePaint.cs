@@ -242,7 +242,7 @@ public class MousePaint : MonoBehaviour {
 		}
 		// Once more than MaxSizeToStartRemove points are queued, erasing starts even while the
 		// button is still held.
-		if(mousePositions.Count > MaxSizeToStartRemove){
+		if(!podeRemover && mousePositions.Count > MaxSizeToStartRemove){
 			podeRemover=true;
 			dequeTimer=0;
 		}
@@ -482,8 +482,8 @@ public class MousePaint : MonoBehaviour {
 			new Vector2(1, 1)
 		};
 		
-		// Tangents are all zero, so a bumped shader gets no tangent basis from this mesh.
-		Vector4[] tangents = new Vector4[4] { new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0) };
+		// Tangents follow the u axis (+X), and w -1 gives the bitangent along v (+Y) for the -Z normal.
+		Vector4[] tangents = new Vector4[4] { new Vector4(1, 0, 0, -1), new Vector4(1, 0, 0, -1), new Vector4(1, 0, 0, -1), new Vector4(1, 0, 0, -1) };
 
 		mesh.vertices = vertices; mesh.normals = normals; mesh.tangents = tangents;
 		mesh.uv = uv;

@@ -227,6 +227,8 @@ public class PathFinding
         frontEnd.Enqueue(start, polyList[start].f);
 
         int iter = 0;
+        // Closest polygon to the end reached so far, the goal when the end cannot be reached.
+        int closest = start;
 
         // loop processando vizinhos e montando caminho
         while (!frontEnd.IsEmpty)
@@ -242,6 +244,8 @@ public class PathFinding
             // caso alcançou o final, para
             if (current == end)
                 break;
+            if (polyList[current].h < polyList[closest].h)
+                closest = current;
 
             // vizinhos do poligono atual
             foreach (Polygon adj in polyList[current].Adj)
@@ -252,8 +256,9 @@ public class PathFinding
                 float newG = Heuristic(current, child) + polyList[child].custo + polyList[current].g;
 
                 // caso poligono já foi visitado ignora e vai pra o proximo
-                if( polyList[child].isInOpen || ( polyList[child].isInClosed && polyList[child].g <= newG ) )
+                if( ( polyList[child].isInOpen || polyList[child].isInClosed ) && polyList[child].g <= newG )
                     continue;
+                float oldF = polyList[child].f;
 
                 // senão atualiza parent do poligono
                 polyList[child].parent = current;
@@ -273,19 +278,22 @@ public class PathFinding
                     frontEnd.Enqueue(child, polyList[child].f);
                     polyList[child].isInOpen = true;
                 }
+                else
+                    frontEnd.Replace(child, oldF, polyList[child].f);
 
             }
 
             // indica que já foi visitado, não faz sentido visitar ele 2 vezes
             polyList[current].isInClosed = true;
+            iter++;
         }
 
         // esquematiza caminho
         int e = end;
-        // With iter never incremented this branch does not run, and when the end is unreachable e
-        // stays at end, whose parent is -1, so the path holds only the end.
-        if (iter > maxIter) // caso o final não tenha sido encontrado
+        if (iter > maxIter && !frontEnd.IsEmpty) // caso o final não tenha sido encontrado
             e = frontEnd.Dequeue(); // busca um poligono mais próximo do alvo
+        else if (polyList[end].parent == -1) // the end is out of reach
+            e = closest;
 
         // Walks parent links back to the start, whose parent is -1, and builds the list
         // start-first.

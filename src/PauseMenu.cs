@@ -85,6 +85,10 @@ public class PauseMenu : MonoBehaviour {
 		cGUI.OnGUIToggled += ToggleMenu; 
 	}
 	
+	void OnDestroy () {
+		cGUI.OnGUIToggled -= ToggleMenu;
+	}
+	
 	
 	
 	void Update () {
@@ -268,7 +272,8 @@ public class PauseMenu : MonoBehaviour {
 			return;
 		}
 		
-		if(Input.GetKeyDown(KeyCode.Escape)){
+		// The game-over menu cannot be left with Escape, as its Resume item is disabled.
+		if(Input.GetKeyDown(KeyCode.Escape) && !disableContinue){
 			ExitPause();
 		}
 		

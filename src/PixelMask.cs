@@ -366,16 +366,15 @@ public class PixelMask : Hitbox
 			//for each Y coordinate...
 			for (int testRegionY=0; testRegionY<testHeight; testRegionY++) 
 			{ 
-				// firstIndex reads the other mask's pixels, so firstAlphaThreshold is applied to
-				// the other mask and secondAlphaThreshold to this one.
+				// firstIndex reads the other mask's pixels, judged by the other mask's threshold.
 				var firstIndex = ((intersectionStartY + testRegionY)*other.MaskWidth) + (testRegionX+intersectionStartX);
 				var secondIndex = ((intersectionEndY+testRegionY)*MaskWidth) + (testRegionX+intersectionEndX);
 				
 				if ( firstIndex >= otherDataSize || secondIndex >= thisDataSize )
 					continue;
 				
-				bool first = otherCollider[firstIndex].a - firstAlphaThreshold >= 0;
-				bool second = thisCollider[secondIndex].a - secondAlphaThreshold >= 0;
+				bool first = otherCollider[firstIndex].a - secondAlphaThreshold >= 0;
+				bool second = thisCollider[secondIndex].a - firstAlphaThreshold >= 0;
 				
 				if ( first && second ) 
 				{

@@ -282,7 +282,7 @@ public class PlatformController : MonoBehaviour
 			if (isGridRotating) return false;
 			return true;
 		}
-		else if (isGridMoving && !isGridMoving)
+		else if (isGridMoving && !isGridRotating)
 		{
 			return true;
 		}
@@ -333,13 +333,13 @@ public class PlatformController : MonoBehaviour
 		}
 		
 		// Facing is written before the collision check, so pressing toward a wall still turns the
-		// player.
+		// player. A diagonal faces its horizontal side.
 		int newDir = 1;
-		if (inputGrid.x > 0 && Mathf.Abs(inputGrid.y)<0.1f)
+		if (inputGrid.x > 0)
 		{
 			newDir = FACING_EAST;
 		}
-		if (inputGrid.x < 0 && Mathf.Abs(inputGrid.y)<0.1f)
+		if (inputGrid.x < 0)
 		{
 			newDir = FACING_WEST;
 		}
@@ -463,7 +463,7 @@ public class PlatformController : MonoBehaviour
 			if (FACING_DIR==0) dashKeyTapped = tapped3;
 			if (FACING_DIR==2) dashKeyTapped = tapped4;
 			
-			if ((HitDashButtonNow || dashKeyTapped) && !onDash && !onStair)
+			if ((HitDashButtonNow || dashKeyTapped) && !onDash && !onStair && !Trava)
 			{
 				onDash = true;
 				dashTimer = 0;
@@ -1105,12 +1105,12 @@ public class PlatformController : MonoBehaviour
 	
 	/// <summary>
 	/// Registers a double tap when the key is pressed again within dashDoubleTapTime; the flag
-	/// clears on key release or whenever no dash is active. Called from Update because key-down
-	/// events are per frame.
+	/// clears on key release, or when no dash is active once a physics step has passed since the
+	/// tap. Called from Update because key-down events are per frame.
 	/// </summary>
 	private bool CheckDoubleTap(string key) //left
 	{
-		if ((!onDash) && tapped==true)
+		if ((!onDash) && tapped==true && Time.time - lastPressedTime >= Time.fixedDeltaTime)
 		{
 			tapped = false;
 		}
@@ -1138,7 +1138,7 @@ public class PlatformController : MonoBehaviour
 	
 	private bool CheckDoubleTap2(string key) //right
 	{
-		if ((!onDash) && tapped2==true)
+		if ((!onDash) && tapped2==true && Time.time - lastPressedTime2 >= Time.fixedDeltaTime)
 		{
 			tapped2 = false;
 		}
@@ -1166,7 +1166,7 @@ public class PlatformController : MonoBehaviour
 	
 	private bool CheckDoubleTap3(string key) //up
 	{
-		if ((!onDash) && tapped3==true)
+		if ((!onDash) && tapped3==true && Time.time - lastPressedTime3 >= Time.fixedDeltaTime)
 		{
 			tapped3 = false;
 		}
@@ -1194,7 +1194,7 @@ public class PlatformController : MonoBehaviour
 
 	private bool CheckDoubleTap4(string key) //down
 	{
-		if ((!onDash) && tapped4==true)
+		if ((!onDash) && tapped4==true && Time.time - lastPressedTime4 >= Time.fixedDeltaTime)
 		{
 			tapped4 = false;
 		}

@@ -179,9 +179,8 @@ public class ShootLaser : MonoBehaviour {
                         laserEndPos = Vector3.Reflect((laserEndPos - impactCoordinates), collisionNormal) + impactCoordinates;
                         reflections++;
                     } else {
-                        FindNormal(laserTrack, "level", out collisionNormal);
-
-                        particles[i].enableEmission = true;
+                        // The sweep also ends at the far end in open air, where no sparks fly.
+                        particles[i].enableEmission = FindNormal(laserTrack, "level", out collisionNormal);
                         particles[i].transform.position = impactCoordinates;
                         particles[i].transform.localRotation = Quaternion.Euler(270, 0f, 0f);
                         // The spark angle comes from the normal. Normal (0,1) gives 0 degrees and

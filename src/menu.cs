@@ -63,6 +63,10 @@ public class menu : MonoBehaviour {
 		
 		cGUI.OnGUIToggled += ToggleMenu;
 	}
+	
+	void OnDestroy () {
+		cGUI.OnGUIToggled -= ToggleMenu;
+	}
 
 	/// <summary>
 	/// Waits one scaled second, then fades in over one second of real time. Start is drawn

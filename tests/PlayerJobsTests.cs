@@ -148,6 +148,7 @@ public class PlayerJobsTests : SceneTest
     [Theory]
     [InlineData("key", 16f)]
     [InlineData("double tap", 16f)]
+    [InlineData("double tap at 120 fps", 16f)]
     [InlineData("key", 200f)]
     public void J21_dash_by_key_double_tap_and_in_the_air(string how, float startY)
     {
@@ -160,6 +161,10 @@ public class PlayerJobsTests : SceneTest
         if (how == "key")
         {
             Hold(KeyCode.C);
+        }
+        else if (how == "double tap at 120 fps")
+        {
+            DoubleTapAt120(KeyCode.RightArrow);
         }
         else
         {
@@ -217,6 +222,8 @@ public class PlayerJobsTests : SceneTest
     {
         PlatformController pc = Standing();
         BaseBehavior.MySendMessage(lockMessage, null, null);
+        Tap(KeyCode.RightArrow);
+        UnityHost.Step();
         Hold(KeyCode.RightArrow);
         Hold(KeyCode.Z);
         UnityHost.Step(10);
@@ -347,6 +354,15 @@ public class PlayerJobsTests : SceneTest
         Assert.True(m.OnDash);
         UnityHost.Step(10);
         Assert.True(m.transform.position.x - x > 20f);
+    }
+
+    [Fact]
+    public void J24_double_tap_dashes_with_two_frames_per_physics_step()
+    {
+        DPPlayerMovement m = Classic(16);
+        DoubleTapAt120(KeyCode.RightArrow);
+        UnityHost.Step(1, 1f / 120f);
+        Assert.True(m.OnDash);
     }
 
     [Theory]

@@ -86,6 +86,16 @@ public abstract class SceneTest
 
     protected static void Hold(KeyCode key, bool held = true) { Input.SetKey(key, held); }
 
+    // Presses twice at 120 frames a second and holds; the frame after the second press has no physics step.
+    protected static void DoubleTapAt120(KeyCode key)
+    {
+        foreach (bool down in new[] { false, true, false, true, true })
+        {
+            Hold(key, down);
+            UnityHost.Step(1, 1f / 120f);
+        }
+    }
+
     protected static void Tap(KeyCode key)
     {
         Input.SetKey(key, true);

@@ -425,6 +425,18 @@ public class WeaponJobsTests : SceneTest
         Assert.True(DPEngine.TypeCount("laser") > 35u);
     }
 
+    [Fact]
+    public void J31_beam_into_open_air_throws_no_sparks()
+    {
+        cInput.SetAimStick(1, 1);
+        Laser();
+        Hold(KeyCode.X);
+        UnityHost.Step();
+        Vector3 at;
+        Assert.True(DPEngine.TypeCount("laser") > 0u);
+        Assert.False(Sparks(out at));
+    }
+
     [Theory]
     [InlineData("released")]
     [InlineData("disabled")]

@@ -701,8 +701,13 @@ namespace UnityEngine
             ForEachBehaviour(b => Call(b, "OnGUI"), EditMode);
         }
 
+        // True while a camera renders, the only time ReadPixels may read the screen.
+        internal static bool InDrawingFrame { get; private set; }
+
         internal static void RenderCamera(Camera cam)
         {
+            bool outer = InDrawingFrame;
+            InDrawingFrame = true;
             Deliver(cam.gameObject, "OnPreRender", null);
             foreach (GameObject go in Objects)
             {
@@ -723,6 +728,7 @@ namespace UnityEngine
                     Call(b, "OnRenderImage", cam.ScreenBuffer(), cam.targetTexture);
             }
             Deliver(cam.gameObject, "OnPostRender", null);
+            InDrawingFrame = outer;
         }
 
         static IEnumerable<MonoBehaviour> AllBehaviours(bool editMode)

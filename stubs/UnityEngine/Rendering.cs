@@ -153,6 +153,11 @@ namespace UnityEngine
         public void ReadPixels(Rect source, int destX, int destY)
         {
             CheckReadable();
+            if (RenderTexture.active == null && !UnityHost.InDrawingFrame)
+            {
+                Debug.LogError("ReadPixels was called to read pixels from system frame buffer, while not inside drawing frame.");
+                return;
+            }
             RenderTexture target = RenderTexture.active ?? RenderTexture.ScreenTarget();
             int sx = Mathf.RoundToInt(source.x);
             int sy = Mathf.RoundToInt(source.y);
