@@ -153,6 +153,21 @@ public class EntityJobsTests : SceneTest
     }
 
     [Fact]
+    public void Pixel_masks_judge_each_pixel_by_its_own_threshold()
+    {
+        Engine();
+        Texture2D faintTex = new Texture2D(8, 8);
+        faintTex.SetPixels32(Enumerable.Repeat(new Color32(255, 255, 255, 100), 64).ToArray());
+        DPEntity faint = Entity("Faint", "faint", 0, 0, 8, 8, false);
+        faint.mask = new PixelMask(faintTex);
+        faint.gameObject.SetActive(true);
+        DPEntity strict = Shaped("pixel", "strict", 4, 4);
+        ((PixelMask)strict.mask).threshold = 200;
+        Assert.Same(strict, faint.Collide("strict", 0, 0));
+        Assert.Same(faint, strict.Collide("faint", 4, 4));
+    }
+
+    [Fact]
     public void A_circle_meets_a_box_where_its_origin_puts_it()
     {
         Engine();

@@ -290,6 +290,15 @@ public class MenuJobsTests : SceneTest
     }
 
     [Fact]
+    public void Pause_on_game_over_is_not_left_with_escape()
+    {
+        PauseScene(true);
+        Tap(KeyCode.Escape);
+        UnityHost.StepSeconds(0.4f);
+        Assert.Equal(0f, Time.timeScale);
+    }
+
+    [Fact]
     public void J47_menu_tracks_an_app_open_and_start_and_end_save_time_and_device()
     {
         string file = Path.GetTempFileName();

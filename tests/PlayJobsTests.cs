@@ -95,6 +95,7 @@ public class PlayJobsTests : SceneTest
         Assert.True(Hits("copy", 120, 10));
         Assert.Same(paint.GetPaintTexture(), copy.GetComponent<MeshRenderer>().sharedMaterial.mainTexture);
         Assert.Same(paint.GetMesh(), copy.GetComponent<MeshFilter>().sharedMesh);
+        Assert.Equal(new Vector4(1, 0, 0, -1), paint.GetMesh().tangents[0]);
         Assert.Same(paint.GetMask(), copy.GetComponent<DPEntity>().mask);
         Assert.Equal(2, starts);
         Assert.Equal(1, ends);
@@ -134,6 +135,19 @@ public class PlayJobsTests : SceneTest
         UnityHost.Step(30);
         Assert.Equal(erasedAfterRelease, !Painted(paint, 22, 10));
         Assert.Equal(erasedAfterRelease, !Hits("paint", 22, 10));
+    }
+
+    [Fact]
+    public void Paint_over_the_size_erases_a_point_each_RemoveTime_carrying_the_rest_of_the_frame()
+    {
+        MousePaint paint = Paint(m => { m.StartRemove = true; m.MaxSizeToStartRemove = 3; m.RemoveTime = 0.01f; });
+        Input.SetMousePosition(new Vector3(5, 40, 0));
+        Input.SetMouseButton(0, true);
+        UnityHost.Step();
+        Input.SetMousePosition(new Vector3(60, 40, 0));
+        UnityHost.Step(5);
+        Assert.False(Painted(paint, 29, 40));
+        Assert.True(Painted(paint, 41, 40));
     }
 
     [Theory]
@@ -231,14 +245,17 @@ public class PlayJobsTests : SceneTest
     {
         FauxGravityAttractor planet = Planet("Planet", Vector3.zero, 10).GetComponent<FauxGravityAttractor>();
         FauxGravityBody rock = Body<FauxGravityBody>(new Vector3(6, 10.4f, 0), planet);
+        FauxGravityBody far = Body<FauxGravityBody>(new Vector3(0, -25, 0), planet);
         Assert.False(rock.rigidbody.useGravity);
         UnityHost.StepSeconds(4f);
         Vector3 p = rock.transform.position;
         Assert.InRange(p.magnitude, 10.9f, 11.1f);
+        Assert.InRange(far.transform.position.magnitude, 10.9f, 11.1f);
         Assert.True(Vector3.Dot(rock.transform.up, p.normalized) > 0.995f);
         Assert.True(rock.transform.up.y < 0.98f);
 
         Object.DestroyImmediate(rock.gameObject);
+        Object.DestroyImmediate(far.gameObject);
         FauxPlayerGravityBody player = Body<FauxPlayerGravityBody>(new Vector3(0, 11.005f, 0), planet);
         UnityHost.Step(2);
         Assert.Equal(1, player.Grounded);

@@ -255,10 +255,12 @@ public class ViewJobsTests : SceneTest, IDisposable
         Add<CriaRenderTarget>(main.gameObject);
         main.gameObject.SetActive(true);
         Assert.Equal(new Vector2(1280, 720), new Vector2(main.targetTexture.width, main.targetTexture.height));
+        RenderTexture first = main.targetTexture;
         UnityHost.SetScreenSize(64, 36);
         UnityHost.Step();
         RenderTexture resized = main.targetTexture;
         Assert.Equal(new Vector2(64, 36), new Vector2(resized.width, resized.height));
+        Assert.True(first == null);
         UnityHost.Step();
         Assert.Same(resized, main.targetTexture);
 
@@ -286,6 +288,10 @@ public class ViewJobsTests : SceneTest, IDisposable
         Material blend = (Material)typeof(BlitEffect).GetField("mat", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(effect);
         Assert.Same(low.targetTexture, blend.mainTexture);
 
+        effect.enabled = false;
+        Color32[] screenPx = UnityHost.RenderTexturePixels(UnityHost.ScreenBuffer);
+        for (int i = 0; i < screenPx.Length; i++)
+            screenPx[i] = new Color32(0, 0, 255, 255);
         string dir = TempFolder();
         string cwd = Directory.GetCurrentDirectory();
         Directory.SetCurrentDirectory(dir);
@@ -304,6 +310,7 @@ public class ViewJobsTests : SceneTest, IDisposable
         Assert.Equal(new Color32(0, 255, 0, 255), shot.GetPixels32()[0]);
         Texture2D screen = Resources.Load<Texture2D>("test2");
         Assert.Equal(new Vector2(64, 36), new Vector2(screen.width, screen.height));
+        Assert.Equal(new Color32(0, 0, 255, 255), screen.GetPixels32()[0]);
     }
 
     [Fact]

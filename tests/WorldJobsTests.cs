@@ -65,6 +65,18 @@ public class WorldJobsTests : SceneTest
     }
 
     [Fact]
+    public void Path_to_an_unreachable_polygon_leads_to_the_nearest_reachable_one()
+    {
+        Mesh mesh = LMesh();
+        mesh.vertices = mesh.vertices.Concat(new[] { new Vector3(300, 0, 0), new Vector3(300, 100, 0), new Vector3(400, 0, 0) }).ToArray();
+        mesh.normals = Enumerable.Repeat(new Vector3(0, 0, -1), 11).ToArray();
+        mesh.triangles = mesh.triangles.Concat(new[] { 8, 9, 10 }).ToArray();
+        List<int> polygons = new List<int>();
+        new PathFinding(mesh).GetPath(10, 50, 310, 10, polygons);
+        Assert.Equal(new[] { 0, 1, 2, 3 }, polygons);
+    }
+
+    [Fact]
     public void Nearest_polygon_to_a_point_off_the_mesh_can_be_polygon_0()
     {
         PathFinding nav = new PathFinding(LMesh());
