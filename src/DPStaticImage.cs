@@ -184,11 +184,12 @@ public class DPStaticImage : MonoBehaviour {
 		uv[3] = new Vector2(1, 1);
 
 		Vector4[] tang = new Vector4[4];
-		// Tangents are a fixed placeholder for every vertex.
-		tang[0] = new Vector4(1, 1, 1, 1);
-		tang[1] = new Vector4(1, 1, 1, 1);
-		tang[2] = new Vector4(1, 1, 1, 1);
-		tang[3] = new Vector4(1, 1, 1, 1);
+		// Tangents follow the u axis (+X), and w -1 gives the bitangent along v (+Y) for the -Z
+		// normal, the basis the bumped shader needs.
+		tang[0] = new Vector4(1, 0, 0, -1);
+		tang[1] = new Vector4(1, 0, 0, -1);
+		tang[2] = new Vector4(1, 0, 0, -1);
+		tang[3] = new Vector4(1, 0, 0, -1);
 
 		mesh.vertices = vertices;
 		mesh.normals = normales;

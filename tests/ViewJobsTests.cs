@@ -92,6 +92,7 @@ public class ViewJobsTests : SceneTest, IDisposable
 
         Mesh mesh = img.GetComponent<MeshFilter>().sharedMesh;
         Assert.Equal(new Vector3(4, 2, 0.003f), mesh.vertices[3]);
+        Assert.Equal(new Vector4(1, 0, 0, -1), mesh.tangents[0]);
         Assert.Equal(4, img.TextureWidth);
         Assert.Equal("DP/Cutout/Diffuse", Mat(img).shader.name);
 
