@@ -780,18 +780,15 @@ namespace UnityEngine
     public static class GUI
     {
         internal static readonly List<string> s_Texts = new List<string>();
-        internal static readonly List<Rect> s_Rects = new List<Rect>();
 
         public static void Box(Rect position, string text)
         {
-            s_Rects.Add(position);
             s_Texts.Add(text ?? string.Empty);
         }
 
         internal static void BeginFrame()
         {
             s_Texts.Clear();
-            s_Rects.Clear();
         }
     }
 
@@ -890,8 +887,6 @@ namespace UnityEngine
 
         // What GUI.Box was given during the last OnGUI pass.
         public static IList<string> GuiText { get { return GUI.s_Texts.AsReadOnly(); } }
-
-        public static IList<Rect> GuiRects { get { return GUI.s_Rects.AsReadOnly(); } }
 
         // The live pixels of a render texture (bottom row first), so a host can fill or inspect what a camera "drew".
         public static Color32[] RenderTexturePixels(RenderTexture rt) { return rt.PixelStore; }
