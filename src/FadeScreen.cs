@@ -87,6 +87,13 @@ public class FadeScreen : MonoBehaviour
 		easeFunc = Tools.getEase(easingType);
 	}
 
+	void OnDestroy()
+	{
+		DestroyImmediate(tex);
+		DestroyImmediate(mat);
+		DestroyImmediate(mesh);
+	}
+
 	void Update()
 	{
 		if( !autoUpdate )

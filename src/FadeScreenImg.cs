@@ -87,6 +87,14 @@ public class FadeScreenImg : MonoBehaviour
 		easeFunc = Tools.getEase(easingType);
 	}
 
+	void OnDestroy()
+	{
+		if ( ImageBg == null )
+			DestroyImmediate(mat.GetTexture("_ImgTex"));
+		DestroyImmediate(mat);
+		DestroyImmediate(mesh);
+	}
+
 	void Update()
 	{
 		if( !autoUpdate )
