@@ -46,8 +46,7 @@ public class CamShake : MonoBehaviour {
 		dest.y=offsetValueY;
 		shade=true;
 		float time = 0;
-		float timer = duration;
-		while(time<timer){
+		while(time<duration){
 			time += Time.deltaTime;
 			shakeOffset=Vector3.Lerp(-dest,dest,Random.value);
 			// Offsets are rounded to whole units, so a force below 0.5 gives no visible shake.

@@ -21,8 +21,8 @@ public class CameraFollowTarget : MonoBehaviour {
 		this.target=(Transform) target;
 	}
 	
-	void SetCameraFollowRate(object target){
-		followRate=(float) target;
+	void SetCameraFollowRate(object rate){
+		followRate=(float) rate;
 	}
 
 

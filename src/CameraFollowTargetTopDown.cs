@@ -31,8 +31,8 @@ public class CameraFollowTargetTopDown : MonoBehaviour {
 		this.target=(Transform) target;
 	}
 	
-	void SetCameraFollowRate(object target){
-		followRate=(float) target;
+	void SetCameraFollowRate(object rate){
+		followRate=(float) rate;
 	}
 
 	
@@ -61,12 +61,12 @@ public class CameraFollowTargetTopDown : MonoBehaviour {
 		
 		// Flooring picks the cell, below zero too: x 350 with size 160 gives cell 2, origin 320,
 		// centre 400; x -10 gives cell -1, origin -160.
-		int gridRow = Mathf.FloorToInt(Mathf.RoundToInt(target.position.x +Offset.x)/(float)GridSizeX);
-		gridRow*=GridSizeX;
-		int gridCol= Mathf.FloorToInt(Mathf.RoundToInt(target.position.y+Offset.y)/(float)GridSizeY);
-		gridCol*=GridSizeY;
+		int gridX = Mathf.FloorToInt(Mathf.RoundToInt(target.position.x +Offset.x)/(float)GridSizeX);
+		gridX*=GridSizeX;
+		int gridY= Mathf.FloorToInt(Mathf.RoundToInt(target.position.y+Offset.y)/(float)GridSizeY);
+		gridY*=GridSizeY;
 		
-		Vector3 targetpos= new Vector3(gridRow,gridCol,transform.position.z);
+		Vector3 targetpos= new Vector3(gridX,gridY,transform.position.z);
 		// GridSizeX/2 is integer division, so odd sizes put the centre half a unit low.
 		Vector3 targetCentral = targetpos + new Vector3(GridSizeX/2,GridSizeY/2);
 		

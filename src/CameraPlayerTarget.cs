@@ -28,8 +28,7 @@ public class CameraPlayerTarget : MonoBehaviour {
 	/// </summary>
 	void AddCamInfluence(float dir){//direção em angulos!!!!!
 		dir *=Mathf.Deg2Rad;
-		Vector3 cam = new Vector3(Mathf.Cos(dir),Mathf.Sin(dir),0);
-		camInfluence+=cam;
+		camInfluence+=new Vector3(Mathf.Cos(dir),Mathf.Sin(dir),0);
 	}
 	void AddCamInfluenceVec(Vector3 dir){
 		camInfluence+=dir;
@@ -95,13 +94,13 @@ public class CameraPlayerTarget : MonoBehaviour {
 		destino.y = Mathf.RoundToInt(destino.y + camInfluence.y*camInfluenceFactor);
 		
 		// Averages the last five targets, which smooths jumps but trails by a few frames.
-		destino = Fílter(destino);
+		destino = Filter(destino);
 		
 		transform.position=destino;
 		//clean camInfluence
 		camInfluence.x=camInfluence.y=0;
 	}
-	Vector3 Fílter(Vector3 p){
+	Vector3 Filter(Vector3 p){
 		Vector3 acm = new Vector3(0,0,0);
 		last.AddLast(p);
 		if (last.Count>numFiltrar){

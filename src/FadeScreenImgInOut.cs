@@ -88,13 +88,13 @@ public class FadeScreenImgInOut : MonoBehaviour {
     {
         // Vertices span -1..1, a quad that fills clip space when the shader passes them through
         // unprojected.
-        float z = 1f;
+        float half = 1f;
         Vector3[] vertices = new Vector3[]
         {
-            new Vector3(-z, -z , 0),
-            new Vector3(z, -z , 0),
-            new Vector3(-z, z, 0),
-            new Vector3(z, z, 0)
+            new Vector3(-half, -half , 0),
+            new Vector3(half, -half , 0),
+            new Vector3(-half, half, 0),
+            new Vector3(half, half, 0)
         };
         int[] triangles = new int[]
         {
