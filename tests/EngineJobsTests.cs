@@ -10,7 +10,7 @@ public class EngineJobsTests : SceneTest
     }
 
     [Fact]
-    public void J1_entities_register_by_type_and_name_and_leave_on_destroy()
+    public void Entities_register_by_type_and_name_and_leave_on_destroy()
     {
         DPEngine engine = Engine();
         DPEntity a = Entity("A", "level", 0, 0, 10, 10);

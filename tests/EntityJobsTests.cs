@@ -84,7 +84,7 @@ public class EntityJobsTests : SceneTest
     }
 
     [Fact]
-    public void J2_collision_queries_find_boxes_circles_and_pixel_masks_and_the_normal()
+    public void Collision_queries_find_boxes_circles_and_pixel_masks_and_the_normal()
     {
         Engine();
         DPEntity floor = Entity("Floor", "level", 0, 0, 10, 10);
@@ -198,7 +198,7 @@ public class EntityJobsTests : SceneTest
     }
 
     [Fact]
-    public void J3_moves_stop_at_solids_keep_remainders_and_notify()
+    public void Moves_stop_at_solids_keep_remainders_and_notify()
     {
         Engine();
         DPEntity wall = Entity("Wall", "level", 10, 0, 20, 20);
@@ -269,7 +269,7 @@ public class EntityJobsTests : SceneTest
     }
 
     [Fact]
-    public void J4_an_entity_with_SetMask_collides_only_where_the_mask_is_opaque()
+    public void An_entity_with_SetMask_collides_only_where_the_mask_is_opaque()
     {
         Engine();
         GameObject go = Inactive("Rock");
@@ -288,7 +288,7 @@ public class EntityJobsTests : SceneTest
     }
 
     [Fact]
-    public void J5_atlases_are_parsed_loaded_into_material_slots_and_frames_get_their_uvs()
+    public void Atlases_are_parsed_loaded_into_material_slots_and_frames_get_their_uvs()
     {
         string dir = TempResources();
         File.WriteAllText(Path.Combine(dir, "atlas2.json"),
@@ -335,7 +335,7 @@ public class EntityJobsTests : SceneTest
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void J6_drawn_quads_reach_the_mesh_before_the_camera_renders_and_are_cleared_after(bool renderList)
+    public void Drawn_quads_reach_the_mesh_before_the_camera_renders_and_are_cleared_after(bool renderList)
     {
         GameObject other = Inactive("Minimap");
         Camera minimap = Add<Camera>(other, c => { c.cullingMask = 0; c.depth = 1; });
@@ -402,7 +402,7 @@ public class EntityJobsTests : SceneTest
     }
 
     [Fact]
-    public void J7_entities_draw_their_image_or_animation_through_their_batch_every_frame()
+    public void Entities_draw_their_image_or_animation_through_their_batch_every_frame()
     {
         Camera cam;
         SpriteBatch batch = EngineWithBatch(out cam);
@@ -476,7 +476,7 @@ public class EntityJobsTests : SceneTest
     }
 
     [Fact]
-    public void J8_in_edit_mode_an_entity_previews_its_first_frame_turned_scaled_and_flipped()
+    public void In_edit_mode_an_entity_previews_its_first_frame_turned_scaled_and_flipped()
     {
         UnityHost.EditMode = true;
         Texture2D img = new Texture2D(16, 32) { name = "player" };

@@ -66,7 +66,7 @@ public class MenuJobsTests : SceneTest
     }
 
     [Fact]
-    public void J39_main_menu_fades_in_moves_with_sounds_and_starts_the_game()
+    public void Main_menu_fades_in_moves_with_sounds_and_starts_the_game()
     {
         GameObject m = MainMenu(UnityHost.CreatePrefab("Fade"));
 
@@ -177,7 +177,7 @@ public class MenuJobsTests : SceneTest
     }
 
     [Fact]
-    public void J40_escape_pauses_fades_in_moves_and_resume_unpauses_with_events()
+    public void Escape_pauses_fades_in_moves_and_resume_unpauses_with_events()
     {
         UnityHost.AddScene("level", () => { });
         Sounds();
@@ -299,7 +299,7 @@ public class MenuJobsTests : SceneTest
     }
 
     [Fact]
-    public void J47_menu_tracks_an_app_open_and_start_and_end_save_time_and_device()
+    public void Menu_tracks_an_app_open_and_start_and_end_save_time_and_device()
     {
         string file = Path.GetTempFileName();
         string before = Parse.ParseEventLog.FilePath;

@@ -71,7 +71,7 @@ public class PlayJobsTests : SceneTest
     }
 
     [Fact]
-    public void J41_strokes_paint_texture_and_masks_keep_the_player_clear_and_erase_in_order()
+    public void Strokes_paint_texture_and_masks_keep_the_player_clear_and_erase_in_order()
     {
         MousePaint paint = Paint(m => m.StartRemove = true);
         int starts = 0, ends = 0, removeEnds = 0;
@@ -241,7 +241,7 @@ public class PlayJobsTests : SceneTest
     }
 
     [Fact]
-    public void J42_bodies_fall_to_the_surface_stand_upright_and_the_player_walks_and_jumps()
+    public void Bodies_fall_to_the_surface_stand_upright_and_the_player_walks_and_jumps()
     {
         FauxGravityAttractor planet = Planet("Planet", Vector3.zero, 10).GetComponent<FauxGravityAttractor>();
         FauxGravityBody rock = Body<FauxGravityBody>(new Vector3(6, 10.4f, 0), planet);
@@ -318,7 +318,7 @@ public class PlayJobsTests : SceneTest
     }
 
     [Fact]
-    public void J43_sprite_mirrors_by_facing_shadow_sits_on_ground_order_follows_bottom_and_shadows_enable()
+    public void Sprite_mirrors_by_facing_shadow_sits_on_ground_order_follows_bottom_and_shadows_enable()
     {
         Engine();
         Entity("Floor", "level", -100, 0, 400, 16);
@@ -417,7 +417,7 @@ public class PlayJobsTests : SceneTest
     }
 
     [Fact]
-    public void J44_dust_while_walking_and_bursts_on_jump_and_landing()
+    public void Dust_while_walking_and_bursts_on_jump_and_landing()
     {
         Engine();
         Entity("Floor", "level", 0, 0, 400, 16);
@@ -492,7 +492,7 @@ public class PlayJobsTests : SceneTest
     }
 
     [Fact]
-    public void J45_player_inside_level_is_pushed_out_unless_frozen_or_rewinding()
+    public void Player_inside_level_is_pushed_out_unless_frozen_or_rewinding()
     {
         DPEntity p = Stuck(5, 15);
         BaseBehavior.MySendMessage("FreezePlayer", null, null);
@@ -521,7 +521,7 @@ public class PlayJobsTests : SceneTest
     }
 
     [Fact]
-    public void J46_snow_storm_gusts_one_to_two_in_two_directions_then_calms_on_a_cycle()
+    public void Snow_storm_gusts_one_to_two_in_two_directions_then_calms_on_a_cycle()
     {
         GameObject go = Inactive("Storm");
         Inactive("WindZone", go.transform).SetActive(true);
@@ -577,7 +577,7 @@ public class PlayJobsTests : SceneTest
     }
 
     [Fact]
-    public void J48_boss_advances_and_fires_three_bullets_every_1_5_s_that_remove_themselves()
+    public void Boss_advances_and_fires_three_bullets_every_1_5_s_that_remove_themselves()
     {
         GameObject bullet = UnityHost.CreatePrefab("Bullet");
         bullet.AddComponent<cInputDemoDestroy>();

@@ -37,7 +37,7 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Fact]
-    public void J21_walks_and_jumps_higher_while_jump_is_held()
+    public void Walks_and_jumps_higher_while_jump_is_held()
     {
         PlatformController pc = Standing();
         int jumps = 0, landings = 0;
@@ -62,7 +62,7 @@ public class PlayerJobsTests : SceneTest
     [Theory]
     [InlineData(100f)]
     [InlineData(16f)]
-    public void J21_one_way_platform_holds_from_above_and_lets_through_from_below(float startY)
+    public void PlatformController_one_way_platform_holds_from_above_and_lets_through_from_below(float startY)
     {
         Entity("Floor", "level", -600, 0, 1200, 16);
         Entity("Ledge", "OneWayPlatform", -50, 50, 100, 8);
@@ -78,7 +78,7 @@ public class PlayerJobsTests : SceneTest
     [InlineData(5, 1, false)]
     [InlineData(20, 0, false)]
     [InlineData(5, 1, true)]
-    public void J21_coyote_time_keeps_a_jump_for_a_moment_after_the_ground_goes(int framesAfter, int expectedJumps, bool jumpedBefore)
+    public void Coyote_time_keeps_a_jump_for_a_moment_after_the_ground_goes(int framesAfter, int expectedJumps, bool jumpedBefore)
     {
         PlatformController pc = Standing();
         if (jumpedBefore)
@@ -94,7 +94,7 @@ public class PlayerJobsTests : SceneTest
     [Theory]
     [InlineData(5, 1)]
     [InlineData(12, 0)]
-    public void J21_jump_pressed_just_above_the_ground_snaps_down_through_the_ground_detector(int withinPixels, int expectedTolerated)
+    public void Jump_pressed_just_above_the_ground_snaps_down_through_the_ground_detector(int withinPixels, int expectedTolerated)
     {
         PlatformController pc = Standing();
         int tolerated = 0, jumps = 0;
@@ -112,7 +112,7 @@ public class PlayerJobsTests : SceneTest
     [Theory]
     [InlineData(1, 1)]
     [InlineData(2, 2)]
-    public void J21_air_jumps_up_to_MaxJumps(int maxJumps, int expectedActions)
+    public void Air_jumps_up_to_MaxJumps(int maxJumps, int expectedActions)
     {
         PlatformController pc = Standing(p => p.MaxJumps = maxJumps);
         int actions = 0;
@@ -125,7 +125,7 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Fact]
-    public void J21_wall_slide_slows_the_fall_and_wall_jump_pushes_away()
+    public void Wall_slide_slows_the_fall_and_wall_jump_pushes_away()
     {
         Entity("Wall", "level", 40, 16, 16, 300);
         PlatformController pc = Standing();
@@ -150,7 +150,7 @@ public class PlayerJobsTests : SceneTest
     [InlineData("double tap", 16f)]
     [InlineData("double tap at 120 fps", 16f)]
     [InlineData("key", 200f)]
-    public void J21_dash_by_key_double_tap_and_in_the_air(string how, float startY)
+    public void Dash_by_key_double_tap_and_in_the_air(string how, float startY)
     {
         Entity("Floor", "level", -600, 0, 1200, 16);
         PlatformController pc = Player(0, startY);
@@ -179,7 +179,7 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Fact]
-    public void J21_ladder_is_climbed_without_gravity_and_left_by_jumping()
+    public void Ladder_is_climbed_without_gravity_and_left_by_jumping()
     {
         Entity("Ladder", "Stair", 0, 16, 16, 200);
         PlatformController pc = Standing();
@@ -205,7 +205,7 @@ public class PlayerJobsTests : SceneTest
     [Theory]
     [InlineData(2, true)]
     [InlineData(3, false)]
-    public void J21_walks_up_steps_of_at_most_two_pixels(int height, bool climbs)
+    public void Walks_up_steps_of_at_most_two_pixels(int height, bool climbs)
     {
         Entity("Step", "level", 30, 16, 100, height);
         PlatformController pc = Standing();
@@ -218,7 +218,7 @@ public class PlayerJobsTests : SceneTest
     [Theory]
     [InlineData("TravaControle", "DestravaControle")]
     [InlineData("FreezePlayer", "UnfreezePlayer")]
-    public void J21_lock_messages_stop_and_release_the_controls(string lockMessage, string unlockMessage)
+    public void Lock_messages_stop_and_release_the_controls(string lockMessage, string unlockMessage)
     {
         PlatformController pc = Standing();
         BaseBehavior.MySendMessage(lockMessage, null, null);
@@ -244,7 +244,7 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Fact]
-    public void J22_grid_mode_moves_one_cell_per_press_with_events()
+    public void Grid_mode_moves_one_cell_per_press_with_events()
     {
         PlatformController pc = TopDown();
         List<string> events = new List<string>();
@@ -263,7 +263,7 @@ public class PlayerJobsTests : SceneTest
     [Theory]
     [InlineData(true, false)]
     [InlineData(false, true)]
-    public void J22_turns_without_moving_against_a_wall_or_while_looking(bool wall, bool look)
+    public void Turns_without_moving_against_a_wall_or_while_looking(bool wall, bool look)
     {
         if (wall)
             Entity("Wall", "level", 0, 10, 10, 10);
@@ -276,7 +276,7 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Fact]
-    public void J22_random_move_takes_one_cell_either_way_and_waits_for_it_to_end()
+    public void Random_move_takes_one_cell_either_way_and_waits_for_it_to_end()
     {
         PlatformController pc = TopDown();
         bool backwards = false;
@@ -305,7 +305,7 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Fact]
-    public void J23_restored_snapshot_replays_the_motion_exactly()
+    public void Restored_snapshot_replays_the_motion_exactly()
     {
         PlatformController pc = Standing();
         Hold(KeyCode.RightArrow);
@@ -335,7 +335,7 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Fact]
-    public void J24_classic_movement_walks_jumps_and_dashes_with_keycodes()
+    public void Classic_movement_walks_jumps_and_dashes_with_keycodes()
     {
         DPPlayerMovement m = Classic(16);
         Hold(KeyCode.RightArrow);
@@ -357,7 +357,7 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Fact]
-    public void J24_double_tap_dashes_with_two_frames_per_physics_step()
+    public void Double_tap_dashes_with_two_frames_per_physics_step()
     {
         DPPlayerMovement m = Classic(16);
         DoubleTapAt120(KeyCode.RightArrow);
@@ -368,7 +368,7 @@ public class PlayerJobsTests : SceneTest
     [Theory]
     [InlineData(100f)]
     [InlineData(16f)]
-    public void J24_one_way_platform_holds_from_above_and_lets_through_from_below(float startY)
+    public void DPPlayerMovement_one_way_platform_holds_from_above_and_lets_through_from_below(float startY)
     {
         Entity("Ledge", "OneWayPlatform", -50, 50, 100, 8);
         DPPlayerMovement m = Classic(startY);
@@ -380,7 +380,7 @@ public class PlayerJobsTests : SceneTest
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void J24_second_jump_in_the_air_only_with_double_jump(bool doubleJump)
+    public void Second_jump_in_the_air_only_with_double_jump(bool doubleJump)
     {
         DPPlayerMovement m = Classic(16, p => p.useDoubleJump = doubleJump);
         Tap(KeyCode.Space);
@@ -390,7 +390,7 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Fact]
-    public void J24_wall_jump_pushes_away_from_a_touching_wall()
+    public void Wall_jump_pushes_away_from_a_touching_wall()
     {
         Entity("Wall", "level", 16, 16, 16, 300);
         DPPlayerMovement m = Classic(16);
@@ -407,7 +407,7 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Fact]
-    public void J24_stairs_are_climbed_without_gravity()
+    public void Stairs_are_climbed_without_gravity()
     {
         Entity("Ladder", "Stair", 0, 16, 16, 200);
         DPPlayerMovement m = Classic(16);
@@ -431,7 +431,7 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Fact]
-    public void J25_one_press_steps_one_cell_over_moveSpeed()
+    public void One_press_steps_one_cell_over_moveSpeed()
     {
         PlayerGridMovement g = Stepper();
         Tap(KeyCode.RightArrow);
@@ -444,7 +444,7 @@ public class PlayerJobsTests : SceneTest
     [Theory]
     [InlineData(false, 0f)]
     [InlineData(true, 10f)]
-    public void J25_diagonal_steps_only_when_allowed(bool diagonals, float expectedX)
+    public void Diagonal_steps_only_when_allowed(bool diagonals, float expectedX)
     {
         PlayerGridMovement g = Stepper(diagonals);
         Hold(KeyCode.RightArrow);
@@ -457,7 +457,7 @@ public class PlayerJobsTests : SceneTest
     [Theory]
     [InlineData("TravaControle", "DestravaControle")]
     [InlineData("FreezePlayer", "UnfreezePlayer")]
-    public void J25_lock_messages_let_the_current_step_finish_then_hold(string lockMessage, string unlockMessage)
+    public void Lock_messages_let_the_current_step_finish_then_hold(string lockMessage, string unlockMessage)
     {
         PlayerGridMovement g = Stepper();
         Tap(KeyCode.RightArrow);
@@ -485,7 +485,7 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Fact]
-    public void J26_holding_down_on_the_ground_crouches_and_shrinks_the_hitbox()
+    public void Holding_down_on_the_ground_crouches_and_shrinks_the_hitbox()
     {
         PlatformController pc = Croucher(16);
         List<string> events = new List<string>();
@@ -507,7 +507,7 @@ public class PlayerJobsTests : SceneTest
     [InlineData("in the air")]
     [InlineData("frozen")]
     [InlineData("above the threshold")]
-    public void J26_no_crouch_in_the_air_while_frozen_or_above_the_threshold(string why)
+    public void No_crouch_in_the_air_while_frozen_or_above_the_threshold(string why)
     {
         PlatformController pc = Croucher(why == "in the air" ? 300 : 16, c => c.CrouchedInputThreshold = why == "above the threshold" ? 1f : 0.5f);
         if (why == "frozen")
@@ -544,7 +544,7 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Fact]
-    public void J27_arm_follows_the_mouse_then_the_aim_stick()
+    public void Arm_follows_the_mouse_then_the_aim_stick()
     {
         GameObject cam = Inactive("Main Camera");
         cam.tag = "MainCamera";
@@ -577,7 +577,7 @@ public class PlayerJobsTests : SceneTest
     [InlineData(1, true, -1f, -1f, 160f)]
     [InlineData(-1, false, 1f, 0.1f, -160f)]
     [InlineData(-1, true, -1f, -1f, 10f)]
-    public void J27_angle_is_clamped_by_facing_and_crouch(int facing, bool crouched, float stickX, float stickY, float expected)
+    public void Angle_is_clamped_by_facing_and_crouch(int facing, bool crouched, float stickX, float stickY, float expected)
     {
         PlatformController pc = Standing();
         ArcoRotate ar = Arm(pc);

@@ -81,7 +81,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J9_static_image_sizes_its_quad_switches_material_and_takes_its_mask()
+    public void Static_image_sizes_its_quad_switches_material_and_takes_its_mask()
     {
         Texture2D mask = Filled(4, 2, new Color32(0, 0, 0, 0));
         mask.SetPixel(3, 1, Color.white);
@@ -115,7 +115,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     [InlineData(2, 204)]
     [InlineData(1, 255)]
     [InlineData(0, 0)]
-    public void J9_spec_red_goes_into_normal_alpha_only_when_sizes_match(int specSize, byte alpha)
+    public void Spec_red_goes_into_normal_alpha_only_when_sizes_match(int specSize, byte alpha)
     {
         List<Texture2D> res = new List<Texture2D> { Filled(2, 2, new Color32(128, 128, 255, 255), "rock_normal") };
         if (specSize > 0)
@@ -126,7 +126,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J9_missing_normal_map_gets_a_flat_one_pixel_map()
+    public void Missing_normal_map_gets_a_flat_one_pixel_map()
     {
         DPStaticImage img = StaticImage(Filled(4, 2, Color.white, "rock"), true);
         Texture2D bump = (Texture2D)Mat(img).GetTexture("_BumpMap");
@@ -136,7 +136,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J10_backdrop_material_gets_camera_scroll_and_clamp_each_render()
+    public void Backdrop_material_gets_camera_scroll_and_clamp_each_render()
     {
         Camera cam = Cam("Main Camera", 700, 400);
         cam.gameObject.SetActive(true);
@@ -167,7 +167,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     [InlineData(300, 90, 55, 7)]
     [InlineData(-30, 140, 20, -18)]
     [InlineData(0, 400, 5, -43)]
-    public void J10_parallax_wraps_x_within_a_tile_and_clamps_y(float px, float py, float x, float y)
+    public void Parallax_wraps_x_within_a_tile_and_clamps_y(float px, float py, float x, float y)
     {
         GameObject parent = new GameObject("Camera");
         parent.transform.position = new Vector3(px, py, 0);
@@ -189,7 +189,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J11_screen_texture_redraws_every_updateSpeed_and_fades_follow_easing()
+    public void Screen_texture_redraws_every_updateSpeed_and_fades_follow_easing()
     {
         GameObject f = Inactive("Fade");
         FadeScreen fade = Add<FadeScreen>(f, c => { c.Duration = 1; c.EndColor = new Color32(255, 255, 255, 0); });
@@ -221,7 +221,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     [InlineData(typeof(FadeScreen))]
     [InlineData(typeof(FadeScreenImg))]
     [InlineData(typeof(FadeScreenImgInOut))]
-    public void J11_fade_calls_onFadeEnd_once_and_is_destroyed_EndStayTime_later(Type type)
+    public void Fade_calls_onFadeEnd_once_and_is_destroyed_EndStayTime_later(Type type)
     {
         GameObject go = Inactive("Fade");
         Component fade = go.AddComponent(type);
@@ -242,7 +242,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     [InlineData(EasingType.QuadIn)]
     [InlineData(EasingType.QuadOut)]
     [InlineData(EasingType.BounceInOut)]
-    public void J11_easings_start_at_0_and_end_at_1(EasingType type)
+    public void Easings_start_at_0_and_end_at_1(EasingType type)
     {
         Tools.EaseFunction ease = Tools.getEase(type);
         Assert.Equal(0f, ease(0f), 5);
@@ -250,7 +250,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J12_render_targets_follow_the_screen_and_BlitRT_saves_screenshots()
+    public void Render_targets_follow_the_screen_and_BlitRT_saves_screenshots()
     {
         Camera main = Cam("Main Camera", 0, 0);
         Add<CriaRenderTarget>(main.gameObject);
@@ -315,7 +315,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J13_rect_mesh_is_a_641x360_quad_with_scaled_uvs()
+    public void Rect_mesh_is_a_641x360_quad_with_scaled_uvs()
     {
         GameObject go = Inactive("Quad");
         RectMesh r = Add<RectMesh>(go, m => { m.texScaleX = 2; m.texScaleY = 3; });
@@ -344,7 +344,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J14_follow_camera_moves_at_capped_rate_within_bounds_and_obeys_messages()
+    public void Follow_camera_moves_at_capped_rate_within_bounds_and_obeys_messages()
     {
         CameraFollowTarget f = Follower<CameraFollowTarget>(400, 300, Target(2000, 300));
         UnityHost.Step();
@@ -369,7 +369,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     [InlineData(322, 202, true, 322, 185)]
     [InlineData(-500, -500, true, 320, 180)]
     [InlineData(-500, -500, false, 319, 178)]
-    public void J14_one_step_uses_vertical_rate_and_clamps_to_bounds(float tx, float ty, bool limit, float x, float y)
+    public void One_step_uses_vertical_rate_and_clamps_to_bounds(float tx, float ty, bool limit, float x, float y)
     {
         CameraFollowTarget f = Follower<CameraFollowTarget>(322, 182, Target(tx, ty), c => c.limitBounds = limit);
         UnityHost.Step();
@@ -377,7 +377,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J14_bounds_narrower_than_the_view_keep_the_top_right_edge()
+    public void Bounds_narrower_than_the_view_keep_the_top_right_edge()
     {
         CameraFollowTarget f = Follower<CameraFollowTarget>(400, 300, Target(400, 300), c => { c.MaxX = 500; c.MaxY = 300; });
         UnityHost.Step();
@@ -385,7 +385,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J15_top_down_camera_follows_or_centres_on_the_grid_cell()
+    public void Top_down_camera_follows_or_centres_on_the_grid_cell()
     {
         Transform t = Target(400, 600);
         CameraFollowTargetTopDown f = Follower<CameraFollowTargetTopDown>(400, 300, t);
@@ -404,7 +404,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J16_3d_camera_moves_at_damping_speed_to_the_local_offset_and_looks_at_target()
+    public void The_3d_camera_moves_at_damping_speed_to_the_local_offset_and_looks_at_target()
     {
         Transform t = Target(0, 0);
         t.rotation = Quaternion.Euler(0, 90, 0);
@@ -435,7 +435,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J17_camera_leads_the_player_smooths_and_takes_influence()
+    public void Camera_leads_the_player_smooths_and_takes_influence()
     {
         PlatformController pc = FloorAndPlayer(400, 16);
         DPEntity p = pc.GetComponent<DPEntity>();
@@ -443,7 +443,7 @@ public class ViewJobsTests : SceneTest, IDisposable
         UnityHost.Step(10);
         Assert.Equal(new Vector3(p.centerX + 64, p.centerY, -10), cam.position);
 
-        pc.FACING_DIR = -1;
+        pc.FACING_DIR = PlatformController.FACING_WEST;
         UnityHost.Step();
         Assert.Equal(p.centerX + 64 - 128f / 5, cam.position.x, 3);
         UnityHost.Step(4);
@@ -460,7 +460,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void J17_falling_past_freeFallTimer_looks_below_unless_reset(bool reset)
+    public void Falling_past_freeFallTimer_looks_below_unless_reset(bool reset)
     {
         PlatformController pc = FloorAndPlayer(400, 3000);
         DPEntity p = pc.GetComponent<DPEntity>();
@@ -487,7 +487,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J18_shake_moves_along_its_direction_for_its_duration_then_stops()
+    public void Shake_moves_along_its_direction_for_its_duration_then_stops()
     {
         Transform cam = Shaker();
         BaseBehavior.MySendMessage("DoShakeCamera", new float[] { 90, 10, 0.5f }, null);
@@ -506,7 +506,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J18_a_new_shake_replaces_the_running_one()
+    public void A_new_shake_replaces_the_running_one()
     {
         Transform cam = Shaker();
         BaseBehavior.MySendMessage("DoShakeCamera", new float[] { 90, 10, 1f }, null);
@@ -529,7 +529,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J19_zoom_button_and_messages_switch_between_sizes()
+    public void Zoom_button_and_messages_switch_between_sizes()
     {
         Camera cam = Zoom();
         Assert.Equal(180f, cam.orthographicSize);
@@ -551,7 +551,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     [InlineData(-0.1f, false, false)]
     [InlineData(0f, true, false)]
     [InlineData(0.1f, true, true)]
-    public void J19_wheel_sign_picks_the_level_before_the_button(float wheel, bool button, bool zoomedIn)
+    public void Wheel_sign_picks_the_level_before_the_button(float wheel, bool button, bool zoomedIn)
     {
         Camera cam = Zoom();
         Input.SetAxis("Mouse ScrollWheel", wheel);
@@ -587,7 +587,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J20_messages_reach_every_listener_and_its_children_until_cleared()
+    public void Messages_reach_every_listener_and_its_children_until_cleared()
     {
         Receiver a = Listener("A");
         Receiver b = Listener("B");
@@ -613,7 +613,7 @@ public class ViewJobsTests : SceneTest, IDisposable
     }
 
     [Fact]
-    public void J20_unknown_message_only_warns()
+    public void Unknown_message_only_warns()
     {
         Receiver a = Listener("A");
         string log = Captured(() => BaseBehavior.MySendMessage("Nobody", 1f, a));

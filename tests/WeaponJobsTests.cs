@@ -102,7 +102,7 @@ public class WeaponJobsTests : SceneTest
     }
 
     [Fact]
-    public void J28_auto_weapon_fires_at_its_rate_empties_the_magazine_and_reloads()
+    public void Auto_weapon_fires_at_its_rate_empties_the_magazine_and_reloads()
     {
         GameObject listener = new GameObject("Listener");
         ShakeProbe probe = Add<ShakeProbe>(listener);
@@ -135,7 +135,7 @@ public class WeaponJobsTests : SceneTest
     }
 
     [Fact]
-    public void J28_fire_rate_keeps_the_leftover_time()
+    public void Fire_rate_keeps_the_leftover_time()
     {
         WeaponConfig bow = Weapon("Bow", WeaponType.AUTO_MODE, 0, 0);
         bow.SecondsPerArrow = 0.04f;
@@ -152,7 +152,7 @@ public class WeaponJobsTests : SceneTest
     [InlineData("empty reserve", 1, 1)]
     [InlineData("already reloading", 1, 3)]
     [InlineData("unlimited", 1, 0)]
-    public void J28_reload_is_refused_without_reserve_while_reloading_or_when_unlimited(string situation, int expectedFails, int expectedMagazine)
+    public void Reload_is_refused_without_reserve_while_reloading_or_when_unlimited(string situation, int expectedFails, int expectedMagazine)
     {
         WeaponConfig bow = Weapon("Bow", WeaponType.AUTO_MODE, situation == "unlimited" ? 0 : 3, situation == "empty reserve" ? 0 : 5);
         bow.ammunition.CurrentCapacity = situation == "unlimited" ? 0 : 1;
@@ -174,7 +174,7 @@ public class WeaponJobsTests : SceneTest
     [InlineData(15, 1, 0, 0)]
     [InlineData(40, 0, 1, 0)]
     [InlineData(90, 0, 1, 1)]
-    public void J28_charge_shot_fails_when_too_short_and_charges_past_PercToCharge(int holdFrames, int expectedFails, int expectedShots, int expectedCharged)
+    public void Charge_shot_fails_when_too_short_and_charges_past_PercToCharge(int holdFrames, int expectedFails, int expectedShots, int expectedCharged)
     {
         WeaponConfig bow = Weapon("Bow", WeaponType.BURST_MODE, 3, 5);
         bow.MinChargeTime = 0.5f;
@@ -209,7 +209,7 @@ public class WeaponJobsTests : SceneTest
     }
 
     [Fact]
-    public void J28_spread_centres_NumArrows_on_the_aim_and_recoil_pushes_back()
+    public void Spread_centres_NumArrows_on_the_aim_and_recoil_pushes_back()
     {
         WeaponConfig bow = Weapon("Bow", WeaponType.AUTO_MODE, 3, 5);
         bow.NumArrows = 3;
@@ -225,7 +225,7 @@ public class WeaponJobsTests : SceneTest
     }
 
     [Fact]
-    public void J28_collected_ammo_adds_a_clip_to_every_weapon_of_that_type()
+    public void Collected_ammo_adds_a_clip_to_every_weapon_of_that_type()
     {
         WeaponConfig bow = Weapon("Bow", WeaponType.AUTO_MODE, 10, 15);
         WeaponConfig sling = Weapon("Sling", WeaponType.AUTO_MODE, 3, 5);
@@ -245,7 +245,7 @@ public class WeaponJobsTests : SceneTest
     }
 
     [Fact]
-    public void J29_arrow_falls_under_gravity_stops_harming_then_returns_to_the_pool()
+    public void Arrow_falls_under_gravity_stops_harming_then_returns_to_the_pool()
     {
         ArrowMovement a = Flying(600, 1, 0.5f);
         int gone = 0;
@@ -268,7 +268,7 @@ public class WeaponJobsTests : SceneTest
     [InlineData("level")]
     [InlineData("enemy")]
     [InlineData("enemy and level")]
-    public void J29_arrow_stops_on_a_wall_or_an_enemy_and_the_enemy_is_told(string blockers)
+    public void Arrow_stops_on_a_wall_or_an_enemy_and_the_enemy_is_told(string blockers)
     {
         DPEntity wall = blockers.Contains("level") ? Entity("Wall", "level", 50, 0, 10, 200) : null;
         DPEntity enemy = blockers.Contains("enemy") ? Entity("Enemy", "enemy", 50, 0, 10, 200) : null;
@@ -302,7 +302,7 @@ public class WeaponJobsTests : SceneTest
     }
 
     [Fact]
-    public void J30_keys_switch_weapons_and_laser_and_the_hud_follows()
+    public void Keys_switch_weapons_and_laser_and_the_hud_follows()
     {
         PlatformController pc = Selector(Weapon("Bow", WeaponType.AUTO_MODE, 3, 5), Weapon("Crossbow", WeaponType.BURST_MODE, 0, 0));
         ShootArrowPress s = pc.GetComponent<ShootArrowPress>();
@@ -332,7 +332,7 @@ public class WeaponJobsTests : SceneTest
     [InlineData(10, false, "Charging...!")]
     [InlineData(40, false, "Charged!")]
     [InlineData(10, true, "Not charged!")]
-    public void J30_charge_messages_show_in_the_hud(int holdFrames, bool release, string expected)
+    public void Charge_messages_show_in_the_hud(int holdFrames, bool release, string expected)
     {
         WeaponConfig crossbow = Weapon("Crossbow", WeaponType.BURST_MODE, 3, 5);
         crossbow.MinChargeTime = 0.5f;
@@ -345,7 +345,7 @@ public class WeaponJobsTests : SceneTest
     }
 
     [Fact]
-    public void J30_reload_is_ignored_with_the_laser_and_a_weapon_change_ends_the_reload_pose()
+    public void Reload_is_ignored_with_the_laser_and_a_weapon_change_ends_the_reload_pose()
     {
         WeaponConfig bow = Weapon("Bow", WeaponType.AUTO_MODE, 3, 5);
         bow.ammunition.CurrentCapacity = 1;
@@ -390,7 +390,7 @@ public class WeaponJobsTests : SceneTest
     }
 
     [Fact]
-    public void J31_beam_runs_from_the_arm_to_a_level_wall_with_sparks_and_an_end_cap()
+    public void Beam_runs_from_the_arm_to_a_level_wall_with_sparks_and_an_end_cap()
     {
         Entity("Wall", "level", 200, 0, 16, 300);
         ShootLaser laser = Laser();
@@ -411,7 +411,7 @@ public class WeaponJobsTests : SceneTest
     }
 
     [Fact]
-    public void J31_beam_reflects_on_reflect_and_stops_on_level()
+    public void Beam_reflects_on_reflect_and_stops_on_level()
     {
         Entity("Mirror", "reflect", 200, 0, 16, 300);
         Entity("Wall", "level", -100, 0, 16, 300);
@@ -426,7 +426,7 @@ public class WeaponJobsTests : SceneTest
     }
 
     [Fact]
-    public void J31_beam_into_open_air_throws_no_sparks()
+    public void Beam_into_open_air_throws_no_sparks()
     {
         cInput.SetAimStick(1, 1);
         Laser();
@@ -442,7 +442,7 @@ public class WeaponJobsTests : SceneTest
     [InlineData("disabled")]
     [InlineData("frozen")]
     [InlineData("muzzle in a wall")]
-    public void J31_beam_is_hidden_when_released_disabled_or_blocked_at_the_muzzle(string why)
+    public void Beam_is_hidden_when_released_disabled_or_blocked_at_the_muzzle(string why)
     {
         Laser();
         Hold(KeyCode.X);

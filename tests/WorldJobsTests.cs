@@ -51,7 +51,7 @@ public class WorldJobsTests : SceneTest
     }
 
     [Fact]
-    public void J32_navmesh_path_is_funnelled_around_the_inner_corner()
+    public void Navmesh_path_is_funnelled_around_the_inner_corner()
     {
         PathFinding nav = new PathFinding(LMesh());
         List<int> polygons = new List<int>();
@@ -117,7 +117,7 @@ public class WorldJobsTests : SceneTest
     }
 
     [Fact]
-    public void J33_agent_walks_the_path_through_the_corner_and_reaches_its_target()
+    public void Agent_walks_the_path_through_the_corner_and_reaches_its_target()
     {
         NavEngine();
         DoPathfind agent = Agent<DoPathfind>("Agent", 10, 50);
@@ -137,7 +137,7 @@ public class WorldJobsTests : SceneTest
     }
 
     [Fact]
-    public void J33_DoPathfind2_reports_the_direction_to_each_waypoint()
+    public void DoPathfind2_reports_the_direction_to_each_waypoint()
     {
         NavEngine();
         DoPathfind2 agent = Agent<DoPathfind2>("Agent", 10, 50);
@@ -175,7 +175,7 @@ public class WorldJobsTests : SceneTest
     }
 
     [Fact]
-    public void J34_leader_approaches_the_player_followers_keep_near_it_and_a_new_leader_takes_over()
+    public void Leader_approaches_the_player_followers_keep_near_it_and_a_new_leader_takes_over()
     {
         NavEngine(true, Triangle());
         DPEntity player = Entity("player", "player", 150, 100, 10, 10);
@@ -211,7 +211,7 @@ public class WorldJobsTests : SceneTest
     }
 
     [Fact]
-    public void J35_fuzzy_memberships_hedges_and_operators()
+    public void Fuzzy_memberships_hedges_and_operators()
     {
         Assert.Equal(0.25f, FuzzyIA.FuzzyGrade(3, 2, 6), 5);
         Assert.Equal(0.75f, FuzzyIA.FuzzyReverseGrade(3, 2, 6), 5);
@@ -278,7 +278,7 @@ public class WorldJobsTests : SceneTest
     }
 
     [Fact]
-    public void J36_platform_eases_up_and_back_carrying_its_rider_then_ends_and_drops_it()
+    public void Platform_eases_up_and_back_carrying_its_rider_then_ends_and_drops_it()
     {
         NavEngine(false);
         AudioClip end = AudioClip.Create("end", 4410, 1, 44100, false);
@@ -342,7 +342,7 @@ public class WorldJobsTests : SceneTest
     }
 
     [Fact]
-    public void J37_block_slides_into_place_while_the_player_overlaps_and_back_when_it_leaves()
+    public void Block_slides_into_place_while_the_player_overlaps_and_back_when_it_leaves()
     {
         NavEngine(false);
         DPEntity player = Entity("Player", "player", 200, 0, 10, 10);
@@ -401,7 +401,7 @@ public class WorldJobsTests : SceneTest
     static string LastPlayed(AudioSource source) { return source.playedClips[source.playedClips.Count - 1].name; }
 
     [Fact]
-    public void J38_sound_sets_play_in_order_at_random_by_name_as_music_and_fade()
+    public void Sound_sets_play_in_order_at_random_by_name_as_music_and_fade()
     {
         DPSoundManager sound = SoundManager();
         AudioSource sfx = sound.GetSource("sfx");
