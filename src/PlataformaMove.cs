@@ -130,12 +130,12 @@ public class PlataformaMove : MonoBehaviour {
 		} 
 		if (state == 1) {
 			anim.SetInteger("state", 2);
-			Vector3 distA = pontoB + startPos - tranf.position;
-			Vector3 distB = pontoA + startPos - tranf.position;
+			Vector3 distB = pontoB + startPos - tranf.position;
+			Vector3 distA = pontoA + startPos - tranf.position;
 
 			// Arrival within 2 units switches to endState. The value -1 fires OnEnd and plays the
 			// end sound.
-			if(distA.magnitude < 2) {
+			if(distB.magnitude < 2) {
 				state = endState;
 				if(endState == -1) {
 					anim.SetInteger("state", 0);
@@ -146,8 +146,8 @@ public class PlataformaMove : MonoBehaviour {
 					audio.PlayOneShot(platformEnd);
 				}
 			}else{
-				float speedA = Mathf.Clamp(distA.magnitude, 0.2f, distanceToReduceSpeed) / distanceToReduceSpeed;
 				float speedB = Mathf.Clamp(distB.magnitude, 0.2f, distanceToReduceSpeed) / distanceToReduceSpeed;
+				float speedA = Mathf.Clamp(distA.magnitude, 0.2f, distanceToReduceSpeed) / distanceToReduceSpeed;
 				speedA = Mathf.Min(speedA, speedB);
 				Vector3 posRelDest = Vector3.MoveTowards(tranf.position, pontoB + startPos, speedA*speed*Time.deltaTime) - tranf.position;
 				MoveBy(posRelDest.x, posRelDest.y);
