@@ -87,7 +87,7 @@ public class PlatformController : MonoBehaviour
 	string[] collisionTypesSolidPlusOneWay = new string[]{"level", "OneWayPlatform"};
 	
 	//GRID Settings
-	public int FACING_DIR = 1;
+	public int FACING_DIR = FACING_EAST;
 	private bool _Crouched;
 	public bool Crouched {
 		get{
@@ -334,7 +334,7 @@ public class PlatformController : MonoBehaviour
 		
 		// Facing is written before the collision check, so pressing toward a wall still turns the
 		// player. A diagonal faces its horizontal side.
-		int newDir = 1;
+		int newDir = FACING_EAST;
 		if (inputGrid.x > 0)
 		{
 			newDir = FACING_EAST;
@@ -434,14 +434,14 @@ public class PlatformController : MonoBehaviour
 
 		if (useXMovement)
 		{
-			if (inputX>0) FACING_DIR = 1;
-			if (inputX<0) FACING_DIR = -1;
+			if (inputX>0) FACING_DIR = FACING_EAST;
+			if (inputX<0) FACING_DIR = FACING_WEST;
 		}	
 		
 		if (useYMovement)
 		{
-			if (inputY<0) FACING_DIR = 2;
-			if (inputY>0) FACING_DIR = 0;
+			if (inputY<0) FACING_DIR = FACING_SOUTH;
+			if (inputY>0) FACING_DIR = FACING_NORTH;
 		}			
 
 		// Crouching stops horizontal walking but not vertical input.
@@ -458,10 +458,10 @@ public class PlatformController : MonoBehaviour
 		if (useDash)
 		{
 			bool dashKeyTapped = false;
-			if (FACING_DIR==-1) dashKeyTapped = tapped;
-			if (FACING_DIR==1) dashKeyTapped = tapped2;
-			if (FACING_DIR==0) dashKeyTapped = tapped3;
-			if (FACING_DIR==2) dashKeyTapped = tapped4;
+			if (FACING_DIR==FACING_WEST) dashKeyTapped = tapped;
+			if (FACING_DIR==FACING_EAST) dashKeyTapped = tapped2;
+			if (FACING_DIR==FACING_NORTH) dashKeyTapped = tapped3;
+			if (FACING_DIR==FACING_SOUTH) dashKeyTapped = tapped4;
 			
 			if ((HitDashButtonNow || dashKeyTapped) && !onDash && !onStair && !Trava)
 			{
@@ -488,8 +488,8 @@ public class PlatformController : MonoBehaviour
 				}
 					
 					tempMaxSpeedX = dashMultiplier;
-					if (FACING_DIR==1) inputX = 1;
-					if (FACING_DIR==-1) inputX = -1;
+					if (FACING_DIR==FACING_EAST) inputX = 1;
+					if (FACING_DIR==FACING_WEST) inputX = -1;
 					// A zero Y factor removes vertical input speed while dashing.
 					tempMaxSpeedY = 0;
 			}
@@ -763,10 +763,8 @@ public class PlatformController : MonoBehaviour
 
 		if (onStair)
 		{
-			var deltan = StairSpeedX * inputX;
-			var deltam = StairSpeedY * inputY;
-			velocity.x = Mathf.Lerp(velocity.x, deltan, AccelerationX);
-			velocity.y = Mathf.Lerp(velocity.y, deltam, AccelerationY);
+			velocity.x = Mathf.Lerp(velocity.x, StairSpeedX * inputX, AccelerationX);
+			velocity.y = Mathf.Lerp(velocity.y, StairSpeedY * inputY, AccelerationY);
 			velocity.x *= StairSpeedX;
 		
 			if (inputY<0 && parent.CollideTypes(collisionTypesSolid, parent.x, parent.y-1)!=null)
@@ -808,11 +806,9 @@ public class PlatformController : MonoBehaviour
 		//pixel perfect stuff
 		if (Mathf.Abs(velocity.x)<0.001f) velocity.x = 0;
 		if (Mathf.Abs(velocity.y)<0.001f) velocity.y = 0;
-		var deletaX = velocity.x;
-		var deletaY = velocity.y;
 		
 		lastPosition = transform.position;
-		doPixelWalk(deletaX, deletaY);
+		doPixelWalk(velocity.x, velocity.y);
 		
 	}
 
@@ -850,8 +846,7 @@ public class PlatformController : MonoBehaviour
 				// Snaps down onto a descending slope only when not rising and solid ground lies
 				// within maxSlopeHeightToGround pixels, so walking off a slope does not turn into
 				// a short fall every pixel.
-				int climb = maxSlopeHeightToGround;
-				if ((velocity.y <= 0) && (parent.CollideTypes(collisionTypesSolid, parent.x, parent.y - climb)!=null))
+				if ((velocity.y <= 0) && (parent.CollideTypes(collisionTypesSolid, parent.x, parent.y - maxSlopeHeightToGround)!=null))
 				{
 					for (int n=maxSlopeHeightToGround; n>=0; n--)
 					{

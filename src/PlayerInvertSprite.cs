@@ -15,7 +15,7 @@ public class PlayerInvertSprite : MonoBehaviour {
 	void Update () {
 
 		// Any facing value other than 1 shows the sprite mirrored.
-		if (pc.FACING_DIR == 1)
+		if (pc.FACING_DIR == PlatformController.FACING_EAST)
 			transform.localScale = sRight;
 		else
 			transform.localScale = sLeft;

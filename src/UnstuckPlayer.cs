@@ -32,21 +32,21 @@ public class UnstuckPlayer : MonoBehaviour {
 
         float x = dpe.x;
         float y = dpe.y;
-        int dx = 0, ddx = 0, dddx = 0;
-        for (; dpe.Collide("level", x, y + dx) != null; dx++) ;
-        for (; dpe.Collide("level", x + ddx, y) != null; ddx++) ;
-        for (; dpe.Collide("level", x + dddx, y) != null; dddx--) ;
+        int dy = 0, dxRight = 0, dxLeft = 0;
+        for (; dpe.Collide("level", x, y + dy) != null; dy++) ;
+        for (; dpe.Collide("level", x + dxRight, y) != null; dxRight++) ;
+        for (; dpe.Collide("level", x + dxLeft, y) != null; dxLeft--) ;
 
-        if (Mathf.Abs(ddx) < Mathf.Abs(dddx) && Mathf.Abs(ddx) < Mathf.Abs(dx)) {
-            dpe.x += ddx;
+        if (Mathf.Abs(dxRight) < Mathf.Abs(dxLeft) && Mathf.Abs(dxRight) < Mathf.Abs(dy)) {
+            dpe.x += dxRight;
         }
 
-        if (Mathf.Abs(dddx) < Mathf.Abs(ddx) && Mathf.Abs(dddx) < Mathf.Abs(dx)) {
-            dpe.x += dddx;
+        if (Mathf.Abs(dxLeft) < Mathf.Abs(dxRight) && Mathf.Abs(dxLeft) < Mathf.Abs(dy)) {
+            dpe.x += dxLeft;
         }
 
-        if (Mathf.Abs(dx) < Mathf.Abs(ddx) && Mathf.Abs(dx) < Mathf.Abs(dddx)) {
-            dpe.y += dx;
+        if (Mathf.Abs(dy) < Mathf.Abs(dxRight) && Mathf.Abs(dy) < Mathf.Abs(dxLeft)) {
+            dpe.y += dy;
         }
     }
 
