@@ -90,12 +90,12 @@ public class Circle : Hitbox
         return (cornerDistance_sq <= (_radiusSq));
     }
 
-    private bool CollideHitbox(Mask otherm)
+    private bool CollideHitbox(Mask otherMask)
     {
         UnityEngine.Debug.Log("caso2");
-        if (otherm is Hitbox == false) { return false; }
+        if (otherMask is Hitbox == false) { return false; }
 
-        var other = otherm as Hitbox;
+        var other = otherMask as Hitbox;
 
         float halfWidth = other._width * 0.5f;
         float halfHeight = other._height * 0.5f;
@@ -125,11 +125,11 @@ public class Circle : Hitbox
 
     }
 
-    private bool CollideCircle(Mask otherb)
+    private bool CollideCircle(Mask otherMask)
     {
-        if (otherb is Circle == false) { return false; }
+        if (otherMask is Circle == false) { return false; }
 
-        var other = otherb as Circle;
+        var other = otherMask as Circle;
 
         var distX = this.parent.x + _x + _radius - (other.parent.x + other._x + other._radius);
         var distY = this.parent.y + _y + _radius - (other.parent.y + other._y + other._radius);

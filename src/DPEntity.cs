@@ -670,25 +670,25 @@ public class DPEntity : MonoBehaviour
     //---------------------------------------------------------------------------
     //-- PROPERTIES
     //---------------------------------------------------------------------------
-    public float halfWidth { get { return (float)(width / 2); } }
+    public float halfWidth { get { return width / 2; } }
 
-    public float halfHeight { get { return (float)(height / 2); } }
+    public float halfHeight { get { return height / 2; } }
 
     /// <summary>
     /// The half size is truncated by integer division as well, so for odd sizes the centre lies
     /// half a unit low.
     /// </summary>
-    public float centerX { get { return (float)(transform.position.x - originX + (width / 2)); } }
+    public float centerX { get { return transform.position.x - originX + (width / 2); } }
 
-    public float centerY { get { return (float)(transform.position.y - originY + (height / 2)); } }
+    public float centerY { get { return transform.position.y - originY + (height / 2); } }
 
     public float left { get { return x - originX; } }
 
-    public float right { get { return x - originX + (float)width; } }
+    public float right { get { return x - originX + width; } }
 
     public float bottom { get { return y - originY; } }
 
-    public float top { get { return y - originY + (float)height; } }
+    public float top { get { return y - originY + height; } }
 
     public Vector3 Center { get { return new Vector3(transform.position.x - originX + (width / 2), transform.position.y - originY + (height / 2), 0.0f); } }
 

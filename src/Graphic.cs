@@ -39,7 +39,7 @@ public class Graphic {
 
             _rotation = value;
             // Degrees to radians; the cached radians are what gets passed to the sprite batch.
-            _rotationRad = 0.017453293f * _rotation;
+            _rotationRad = Mathf.Deg2Rad * _rotation;
             _rotationCos = Mathf.Cos(_rotationRad);
             _rotationSin = Mathf.Sin(_rotationRad);
         }

@@ -34,11 +34,11 @@ public class Hitbox : Mask
         parent.y + _y < other.parent.y - other.parent.originY + other.parent.height;
     }
 
-    private bool CollideHitbox(Mask otherm)
+    private bool CollideHitbox(Mask otherMask)
     {
-        if (otherm is Hitbox == false) { return false; }
+        if (otherMask is Hitbox == false) { return false; }
 
-        var other = otherm as Hitbox;
+        var other = otherMask as Hitbox;
 
 
         // Same strict overlap test, using both boxes' own offsets and sizes.

@@ -110,10 +110,10 @@ public class PixelMask : Hitbox
 		return HitTest(_point, threshold, _rect);
 	}
 	
-	private bool CollideHitbox(Mask otherb)
+	private bool CollideHitbox(Mask otherMask)
 	{
-		if (!(otherb is Hitbox)) return false;
-		Hitbox other = otherb as Hitbox;
+		if (!(otherMask is Hitbox)) return false;
+		Hitbox other = otherMask as Hitbox;
 		
 		_point.x = parent.x + _x;
 		_point.y = parent.y + _y;
@@ -126,10 +126,10 @@ public class PixelMask : Hitbox
 		return HitTest( _point, threshold, _rect );
 	}
 	
-	private bool CollidePixelmask( Mask otherb )
+	private bool CollidePixelmask( Mask otherMask )
 	{
-		if (!(otherb is PixelMask)) return false;
-		PixelMask other = otherb as PixelMask;
+		if (!(otherMask is PixelMask)) return false;
+		PixelMask other = otherMask as PixelMask;
 		
 		_point.x = parent.x + _x;
 		_point.y = parent.y + _y;
@@ -161,10 +161,10 @@ public class PixelMask : Hitbox
 		return false;
 	}
 	
-	private bool CollideCircle( Mask otherb)
+	private bool CollideCircle( Mask otherMask)
 	{
-		if ( !(otherb is Circle)) return false;
-		Circle other = otherb as Circle;
+		if ( !(otherMask is Circle)) return false;
+		Circle other = otherMask as Circle;
 		
 		_point.x = parent.x + _x;
 		_point.y = parent.y + _y;
