@@ -47,13 +47,13 @@ public class ArrowMovement : MonoBehaviour
 		psMove = transf.FindChild("particulaTravel").GetComponent<ParticleSystem>();
 		psHit = transf.FindChild("particulaHit").GetComponent<ParticleSystem>();
 
-		dpe.onMoveCollideX += HandleDpeonMoveCollideX;
+		dpe.onMoveCollideX += HandleDpeonMoveCollide;
         // Both axes share one handler because a blocked move on either axis is treated the same
         // way.
-        dpe.onMoveCollideY += HandleDpeonMoveCollideX;
+        dpe.onMoveCollideY += HandleDpeonMoveCollide;
     }
 
-    void HandleDpeonMoveCollideX (DPEntity e, int sign, out bool result)
+    void HandleDpeonMoveCollide (DPEntity e, int sign, out bool result)
     {
         if( e.type == "level" )
         {
@@ -165,7 +165,7 @@ public class ArrowMovement : MonoBehaviour
 	/// Bresenham line walk between the rounded start and end pixels. Each single-pixel step on x or
 	/// y is tested against enemies before walls, so an enemy standing against a wall is hit first.
 	/// </summary>
-	void SweepEntity( DPEntity other, Vector3 StartPos, Vector3 EndPos )
+	void SweepEntity( DPEntity entity, Vector3 StartPos, Vector3 EndPos )
 	{
 		int x0 = Mathf.RoundToInt(StartPos.x);
 		int y0 = Mathf.RoundToInt(StartPos.y);
@@ -198,24 +198,24 @@ public class ArrowMovement : MonoBehaviour
 			if( e2 > -dy )
 			{
 				err -= dy;
-				if( (entityColided = other.CollideTypes(tiposEnemy, x0 + sx, y0)) != null )
+				if( (entityColided = entity.CollideTypes(tiposEnemy, x0 + sx, y0)) != null )
 				{
-					other.x = x0 + sx;
-					other.y = y0;
+					entity.x = x0 + sx;
+					entity.y = y0;
 					HitEnemy(entityColided);
 					return;
 				}
-				else if( (entityColided = other.CollideTypes(tiposLevel, x0 + sx, y0)) != null )
+				else if( (entityColided = entity.CollideTypes(tiposLevel, x0 + sx, y0)) != null )
 				{
-					other.x = x0 + sx;
-					other.y = y0;
+					entity.x = x0 + sx;
+					entity.y = y0;
 					HitWall();
 					return;
 				}
 				else
 				{
-					other.x = x0 + sx;
-					other.y = y0;
+					entity.x = x0 + sx;
+					entity.y = y0;
 					x0 += sx;
 				}
 			}
@@ -228,24 +228,24 @@ public class ArrowMovement : MonoBehaviour
 			if( e2 < dx )
 			{
 				err += dx;
-				if( (entityColided = other.CollideTypes(tiposEnemy, x0, y0 + sy)) != null )
+				if( (entityColided = entity.CollideTypes(tiposEnemy, x0, y0 + sy)) != null )
 				{
-					other.y = y0 + sy;
-					other.x = x0;
+					entity.y = y0 + sy;
+					entity.x = x0;
 					HitEnemy(entityColided);
 					return;
 				}
-				else if( (entityColided = other.CollideTypes(tiposLevel, x0, y0 + sy)) != null )
+				else if( (entityColided = entity.CollideTypes(tiposLevel, x0, y0 + sy)) != null )
 				{
-					other.y = y0 + sy;
-					other.x = x0;
+					entity.y = y0 + sy;
+					entity.x = x0;
 					HitWall();
 					return;
 				}
 				else
 				{
-					other.y = y0 + sy;
-					other.x = x0;
+					entity.y = y0 + sy;
+					entity.x = x0;
 					y0 += sy;
 				}
 			}

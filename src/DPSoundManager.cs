@@ -24,8 +24,7 @@ public class DPSoundManager : MonoBehaviour {
             {
                 // The lookup is cached, and it runs only until an instance is found; OnDestroy
                 // clears the cache.
-                DPSoundManager mgr = FindObjectOfType(typeof(DPSoundManager)) as DPSoundManager;
-                _instance = mgr;
+                _instance = FindObjectOfType(typeof(DPSoundManager)) as DPSoundManager;
 
                 if (_instance == null)
                 {

@@ -338,7 +338,7 @@ public class ShootArrowPress : MonoBehaviour {
 
 			// Offsets the spread so the arrows are centred on the aim. For example, 3 arrows 10
 			// degrees apart use offsets of -10, 0 and 10.
-			float VectorStart = ((float)(config.NumArrows-1) * 0.5f) * config.AngleBetween;
+			float VectorStart = ((config.NumArrows-1) * 0.5f) * config.AngleBetween;
 			
 			for( int i=0; i<config.NumArrows; i++ )
 			{

@@ -53,7 +53,7 @@ public class ShootLaser : MonoBehaviour {
         ar = transform.FindChild("arco").GetComponent<ArcoRotate>();
         // laserTrack is an invisible, untyped probe. It is walked along each sweep, and where it
         // stops marks the impact point.
-        LaserPrefab.CreatePool(300);
+        LaserPrefab.CreatePool(maxNumPartes);
         laserTrack = LaserPrefab.Spawn().GetComponent<DPEntity>();
         laserTrack.type = string.Empty;
         laserTrack.GetComponentInChildren<SpriteRenderer>().enabled = false;
@@ -218,7 +218,7 @@ public class ShootLaser : MonoBehaviour {
                 // segment gives imax 10 and 11 pieces.
                 int imax = Mathf.CeilToInt(distance / (distanceDiv));
                 for (int j = 0; j <= imax; j++) {
-                    float progress = (float)j / (float)imax;
+                    float progress = (float)j / imax;
 
                     Vector3 lps = Vector3.Lerp(lineStart, lineEnd, progress);
                     lps.x = Mathf.RoundToInt(lps.x);
@@ -250,15 +250,14 @@ public class ShootLaser : MonoBehaviour {
     private Vector3 SweepTracker(DPEntity tracker, Vector3 laserStartPos, Vector3 laserEndPos) {
         tracker.transform.position = laserStartPos;
         SweepEntity(tracker, CollisionType, laserStartPos, laserEndPos);
-        Vector3 impactCoordinates = tracker.transform.position;
-        return impactCoordinates;
+        return tracker.transform.position;
     }
 
     /// <summary>
     /// Bresenham walk that tests each cell before moving into it. A diagonal step is split into an
     /// x move then a y move, so the probe cannot pass between two touching corners.
     /// </summary>
-    private void SweepEntity(DPEntity other ,string[] types, Vector3 StartPos,  Vector3 EndPos) {
+    private void SweepEntity(DPEntity tracker ,string[] types, Vector3 StartPos,  Vector3 EndPos) {
         int x0 = Mathf.RoundToInt(StartPos.x);
         int y0 = Mathf.RoundToInt(StartPos.y);
         int x1 = Mathf.RoundToInt(EndPos.x);
@@ -273,11 +272,11 @@ public class ShootLaser : MonoBehaviour {
             e2 = 2 * err;
             if (e2 > -dy) {
                 err = err - dy;
-                if (other.CollideTypes(types, x0 + sx, y0) != null)
+                if (tracker.CollideTypes(types, x0 + sx, y0) != null)
                     break;
                 else {
-                    other.x = x0 + sx;
-                    other.y = y0;
+                    tracker.x = x0 + sx;
+                    tracker.y = y0;
                     x0 = x0 + sx;
                 }
             }
@@ -285,11 +284,11 @@ public class ShootLaser : MonoBehaviour {
             if (x0 == x1 && y0 == y1) break;
             if (e2 < dx) {
                 err = err + dx;
-                if (other.CollideTypes(types, x0, y0 + sy) != null)
+                if (tracker.CollideTypes(types, x0, y0 + sy) != null)
                     break;
                 else {
-                    other.y = y0 + sy;
-                    other.x = x0;
+                    tracker.y = y0 + sy;
+                    tracker.x = x0;
                     y0 += sy;
                 }
             }
@@ -300,15 +299,15 @@ public class ShootLaser : MonoBehaviour {
     /// Neighbours are checked in the order up, down, left, right, and the first match gives the
     /// normal.
     /// </summary>
-    private bool FindNormal(DPEntity other, string type, out Vector3 colNormal) {
+    private bool FindNormal(DPEntity tracker, string type, out Vector3 colNormal) {
         bool foundNormal = false;
-        if (other.CollideNormal(type, other.x, other.y + 1, out colNormal) != null)
+        if (tracker.CollideNormal(type, tracker.x, tracker.y + 1, out colNormal) != null)
             foundNormal = true;
-        else if (other.CollideNormal(type, other.x, other.y - 1, out colNormal) != null)
+        else if (tracker.CollideNormal(type, tracker.x, tracker.y - 1, out colNormal) != null)
             foundNormal = true;
-        else if (other.CollideNormal(type, other.x - 1, other.y, out colNormal) != null)
+        else if (tracker.CollideNormal(type, tracker.x - 1, tracker.y, out colNormal) != null)
             foundNormal = true;
-        else if (other.CollideNormal(type, other.x + 1, other.y, out colNormal) != null)
+        else if (tracker.CollideNormal(type, tracker.x + 1, tracker.y, out colNormal) != null)
             foundNormal = true;
         return foundNormal;
     }

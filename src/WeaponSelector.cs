@@ -33,7 +33,7 @@ public class WeaponSelector : MonoBehaviour {
         arcoDefaultPosition = arcoPosition.transform.localPosition;
     }
 
-    private string failshot = string.Empty;
+    private string chargeMessage = string.Empty;
     void HandleWeapononShootStartCharge(WeaponConfig config) {
         // No charge message is shown during a reload.
         if (EstaCarregando) return;
@@ -45,15 +45,15 @@ public class WeaponSelector : MonoBehaviour {
             StopCoroutine("charging");
             StartCoroutine("charging");
         } else {
-            failshot = string.Empty;
+            chargeMessage = string.Empty;
         }
     }
     IEnumerator charging() {
-        failshot = "Charging...!";
+        chargeMessage = "Charging...!";
         yield return new WaitForSeconds(chargeT);
-        failshot = "Charged!";
+        chargeMessage = "Charged!";
         yield return new WaitForSeconds(0.5f);
-        failshot = string.Empty;
+        chargeMessage = string.Empty;
     }
     void ShootFail(WeaponConfig config) {
         StopCoroutine("failshoot");
@@ -62,9 +62,9 @@ public class WeaponSelector : MonoBehaviour {
     }
 
     IEnumerator failshoot() {
-        failshot = "Not charged!";
+        chargeMessage = "Not charged!";
         yield return new WaitForSeconds(0.5f);
-        failshot = string.Empty;
+        chargeMessage = string.Empty;
     }
 
     void Update() {
@@ -113,8 +113,7 @@ public class WeaponSelector : MonoBehaviour {
     void FazReload1(WeaponConfig weap) {
         EstaCarregando = true;
         // The bow shifts 1 unit on x during a reload; FazReload2 restores it.
-        Vector3 currentPos = new Vector3(arcoDefaultPosition.x + 1f, arcoDefaultPosition.y, arcoDefaultPosition.z);
-        arcoPosition.transform.localPosition = currentPos;
+        arcoPosition.transform.localPosition = new Vector3(arcoDefaultPosition.x + 1f, arcoDefaultPosition.y, arcoDefaultPosition.z);
     }
     void FazReload2(WeaponConfig weap) {
         EstaCarregando = false;
@@ -132,7 +131,7 @@ public class WeaponSelector : MonoBehaviour {
                         "Tipo:" + config.ShootMode + "\n" +
                         ((config.ammunition.MaxCapacity > 0) ? ("Balas:" + config.ammunition.CurrentCapacity + "/" + config.ammunition.MaxCapacity + "\n" + "Total:" + config.ammunition.BulletsTotal + "/" + config.ammunition.BulletsMax + "\n") : (string.Empty)) +
                         "Municão:" + config.ammunition.name + "\n" +
-                        ((EstaCarregando) ? ("Reloading... ") : (" ")) + failshot;
+                        ((EstaCarregando) ? ("Reloading... ") : (" ")) + chargeMessage;
         }
         GUI.Box(new Rect(0, 0, 200, 100), display);
     }
