@@ -76,7 +76,7 @@ public class ArcoRotate : MonoBehaviour {
 			origLeft.y = originalHeight;
 		}
 
-		if(pc.FACING_DIR==1){
+		if(pc.FACING_DIR==PlatformController.FACING_EAST){
 			tranf.localScale = vecRight;
 			tranf.localPosition = origRight;
 		}else{
@@ -119,7 +119,7 @@ public class ArcoRotate : MonoBehaviour {
 	
 		
 			
-		if (pc.FACING_DIR == -1)
+		if (pc.FACING_DIR == PlatformController.FACING_WEST)
 		{
 			// When the joystick was used but has been released, the arm points straight forward.
 			if(ativouJoy && JoyNeutro){
@@ -155,7 +155,7 @@ public class ArcoRotate : MonoBehaviour {
 		float angle = Mathf.Atan2(Dir.y, Dir.x) * Mathf.Rad2Deg;
 		
 		if(pc.Crouched){
-			if(pc.FACING_DIR==-1){
+			if(pc.FACING_DIR==PlatformController.FACING_WEST){
 				// While crouched, angles beyond the mirrored limits snap to the nearer bound
 				// instead of wrapping around.
 				if(angle > 0 && angle >= 90){

@@ -330,7 +330,7 @@ public class ShootArrowPress : MonoBehaviour {
             if( useCharge && timeDiff > 0.1f )
                 arrowSpeed = Mathf.Lerp(config.ArrowSpeed, config.ChargeSpeedBoost * config.ArrowSpeed, Tools.quadOut(timeDiff));
 
-            CameraShakeVal[0] = ar.currentAngle + ( pc.FACING_DIR == 1 ? 0 : 180 );
+            CameraShakeVal[0] = ar.currentAngle + ( pc.FACING_DIR == PlatformController.FACING_EAST ? 0 : 180 );
             CameraShakeVal[1] = config.WeaponCameraShake;
             CameraShakeVal[2] = config.WeaponCameraShakeTime;
             
@@ -344,7 +344,7 @@ public class ShootArrowPress : MonoBehaviour {
 			{
                 // 180 degrees is added when the player faces left, because the aim angle is
                 // measured relative to the facing direction.
-                float randStartingAngle = ( ar.currentAngle + ( pc.FACING_DIR == 1 ? 0 : 180 ) + Random.Range(-config.SpreadDegs,config.SpreadDegs) + (i*config.AngleBetween) - VectorStart );
+                float randStartingAngle = ( ar.currentAngle + ( pc.FACING_DIR == PlatformController.FACING_EAST ? 0 : 180 ) + Random.Range(-config.SpreadDegs,config.SpreadDegs) + (i*config.AngleBetween) - VectorStart );
 
                 // Calcula a posição inicial da seta (baseado na mira do player)
                 Vector3 pos = ar.transform.localPosition;

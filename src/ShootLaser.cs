@@ -108,13 +108,13 @@ public class ShootLaser : MonoBehaviour {
             if (onShoot != null)
                 onShoot();
 
-            CameraShakeVal[0] = ar.currentAngle + (pc.FACING_DIR == 1 ? 0 : 180);
+            CameraShakeVal[0] = ar.currentAngle + (pc.FACING_DIR == PlatformController.FACING_EAST ? 0 : 180);
             CameraShakeVal[1] = 1.0f;
             CameraShakeVal[2] = 0.1f;
             BaseBehavior.MySendMessage("DoShakeCamera", CameraShakeVal, this);
 
             // Facing left (FACING_DIR other than 1) turns the aim by 180 degrees.
-            float angle = ar.currentAngle + (pc.FACING_DIR == 1 ? 0 : 180);
+            float angle = ar.currentAngle + (pc.FACING_DIR == PlatformController.FACING_EAST ? 0 : 180);
             Vector3 startPos = ar.transform.localPosition;
 
             float x = Mathf.Cos(angle * Mathf.Deg2Rad);
