@@ -18,8 +18,7 @@ static class Program
         go.SetActive(false);
         go.transform.parent = parent;
         go.transform.position = new Vector3(x, y, 0);
-        DPEntity e = Add<DPEntity>(go, d => { d._type = type; d.SetHitbox(width, height); });
-        return e;
+        return Add<DPEntity>(go, d => { d._type = type; d.SetHitbox(width, height); });
     }
 
     static void Main()

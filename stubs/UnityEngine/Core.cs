@@ -584,7 +584,6 @@ namespace UnityEngine
             s_Scenes.Clear();
             s_PendingLevel = -1;
             s_FixedAccumulator = 0;
-            EditMode = false;
             Time.time = Time.deltaTime = Time.realtimeSinceStartup = 0;
             Time.frameCount = 0;
             Time.timeScale = 1f;
