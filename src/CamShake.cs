@@ -3,7 +3,7 @@ using System.Collections;
 
 public class CamShake : MonoBehaviour {
 
-	bool shade=false;
+	bool shaking=false;
 	Vector3 shakeOffset=new Vector3(0,0,0);
 	float[] shakeParams=new float[3];
 	void Awake(){
@@ -13,7 +13,7 @@ public class CamShake : MonoBehaviour {
 	void Update () {
 		// While shaking, the position is also pulled back toward x and y zero at 150 units per
 		// second.
-		if(shade){
+		if(shaking){
 		Vector3 transicao = Vector3.MoveTowards(transform.position,new Vector3(0,0,transform.position.z),150*Time.deltaTime);
 		transform.position=transicao;
 		}
@@ -44,7 +44,7 @@ public class CamShake : MonoBehaviour {
 		Vector3 dest= new Vector3 (0,0,0);
 		dest.x=offsetValueX;
 		dest.y=offsetValueY;
-		shade=true;
+		shaking=true;
 		float time = 0;
 		while(time<duration){
 			time += Time.deltaTime;
@@ -56,7 +56,7 @@ public class CamShake : MonoBehaviour {
 			yield return null;
 			
 		}
-		shade=false;
+		shaking=false;
 		
 	}
 }
