@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-public class PlayerJobsTests : SceneTest
+public class PlayerTests : SceneTest
 {
-    public PlayerJobsTests()
+    public PlayerTests()
     {
         Engine();
     }
@@ -572,11 +572,11 @@ public class PlayerJobsTests : SceneTest
     }
 
     [Theory]
-    [InlineData(1, false, -1f, 0.1f, 160f)]
-    [InlineData(1, true, 1f, -1f, -10f)]
-    [InlineData(1, true, -1f, -1f, 160f)]
-    [InlineData(-1, false, 1f, 0.1f, -160f)]
-    [InlineData(-1, true, -1f, -1f, 10f)]
+    [InlineData(PlatformController.FACING_EAST, false, -1f, 0.1f, 160f)]
+    [InlineData(PlatformController.FACING_EAST, true, 1f, -1f, -10f)]
+    [InlineData(PlatformController.FACING_EAST, true, -1f, -1f, 160f)]
+    [InlineData(PlatformController.FACING_WEST, false, 1f, 0.1f, -160f)]
+    [InlineData(PlatformController.FACING_WEST, true, -1f, -1f, 10f)]
     public void Angle_is_clamped_by_facing_and_crouch(int facing, bool crouched, float stickX, float stickY, float expected)
     {
         PlatformController pc = Standing();

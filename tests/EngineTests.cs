@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-public class EngineJobsTests : SceneTest
+public class EngineTests : SceneTest
 {
     class Receiver : MonoBehaviour
     {

@@ -5,7 +5,7 @@ using System.Text.Json;
 using UnityEngine;
 using Xunit;
 
-public class MenuJobsTests : SceneTest
+public class MenuTests : SceneTest
 {
     static readonly Color MenuNormal = new Color(0.6f, 0.63f, 0.6f, 1f);
     static readonly Color PauseNormal = new Color(0.3f, 0.3f, 0.3f, 1f);

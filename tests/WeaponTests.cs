@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-public class WeaponJobsTests : SceneTest
+public class WeaponTests : SceneTest
 {
-    public WeaponJobsTests()
+    public WeaponTests()
     {
         cInput.SetAimStick(1, 0);
         Engine();
@@ -61,7 +61,7 @@ public class WeaponJobsTests : SceneTest
     {
         Entity("Floor", "level", -600, 0, 1200, 16);
         PlatformController pc = Player(0, 16, null, false);
-        PlayerJobsTests.Arm(pc);
+        PlayerTests.Arm(pc);
         arm(pc.gameObject);
         pc.gameObject.SetActive(true);
         UnityHost.Step(2);

@@ -6,7 +6,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-public class EntityJobsTests : SceneTest
+public class EntityTests : SceneTest
 {
     static readonly string[] Solid = { "level" };
 
@@ -57,7 +57,7 @@ public class EntityJobsTests : SceneTest
 
     static string TempResources()
     {
-        string dir = Path.Combine(AppContext.BaseDirectory, "EntityJobsResources");
+        string dir = Path.Combine(AppContext.BaseDirectory, "EntityResources");
         if (Directory.Exists(dir))
             Directory.Delete(dir, true);
         Directory.CreateDirectory(dir);

@@ -5,7 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-public class ViewJobsTests : SceneTest, IDisposable
+public class ViewTests : SceneTest, IDisposable
 {
     readonly List<string> folders = new List<string>();
 
@@ -17,7 +17,7 @@ public class ViewJobsTests : SceneTest, IDisposable
 
     string TempFolder()
     {
-        string f = Path.Combine(Path.GetTempPath(), "viewjobs-" + Guid.NewGuid().ToString("N"));
+        string f = Path.Combine(Path.GetTempPath(), "view-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(f);
         folders.Add(f);
         return f;

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class PlayJobsTests : SceneTest
+public class PlayTests : SceneTest
 {
     private static int Count(string name)
     {

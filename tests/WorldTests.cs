@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class WorldJobsTests : SceneTest
+public class WorldTests : SceneTest
 {
     static readonly Vector3 Corner = new Vector3(100, 100, 0);
 
