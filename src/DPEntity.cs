@@ -816,9 +816,8 @@ public class DPEntity : MonoBehaviour
         Texture t = null;
         if (Frames != null && Frames.Count > 0 && Frames[0].imgList.Count > 0)
         {
-            Texture t2 = Frames[0].imgList[0];
-            material.mainTexture = t2;
-            t = t2;
+            t = Frames[0].imgList[0];
+            material.mainTexture = t;
 
             material.SetColor("_Color", GraphicTint);
         }else
@@ -871,7 +870,6 @@ public class DPEntity : MonoBehaviour
 
             float _x = verts[0].x;
 
-            _x = verts[0].x;
             verts[0].x = cos * verts[0].x + sin * verts[0].y;
             verts[0].y = -sin * _x + cos * verts[0].y;
 

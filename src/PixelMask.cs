@@ -366,17 +366,16 @@ public class PixelMask : Hitbox
 			//for each Y coordinate...
 			for (int testRegionY=0; testRegionY<testHeight; testRegionY++) 
 			{ 
-				// firstIndex reads the other mask's pixels, judged by the other mask's threshold.
-				var firstIndex = ((intersectionStartY + testRegionY)*other.MaskWidth) + (testRegionX+intersectionStartX);
-				var secondIndex = ((intersectionEndY+testRegionY)*MaskWidth) + (testRegionX+intersectionEndX);
+				var otherIndex = ((intersectionStartY + testRegionY)*other.MaskWidth) + (testRegionX+intersectionStartX);
+				var thisIndex = ((intersectionEndY+testRegionY)*MaskWidth) + (testRegionX+intersectionEndX);
 				
-				if ( firstIndex >= otherDataSize || secondIndex >= thisDataSize )
+				if ( otherIndex >= otherDataSize || thisIndex >= thisDataSize )
 					continue;
 				
-				bool first = otherCollider[firstIndex].a - secondAlphaThreshold >= 0;
-				bool second = thisCollider[secondIndex].a - firstAlphaThreshold >= 0;
+				bool otherSolid = otherCollider[otherIndex].a - secondAlphaThreshold >= 0;
+				bool thisSolid = thisCollider[thisIndex].a - firstAlphaThreshold >= 0;
 				
-				if ( first && second ) 
+				if ( otherSolid && thisSolid ) 
 				{
 					// then the two bitmaps are colliding so we return true
 					return true;
