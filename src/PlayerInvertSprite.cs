@@ -14,7 +14,7 @@ public class PlayerInvertSprite : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 
-		// Any facing value other than 1 shows the sprite mirrored.
+		// Any facing value other than FACING_EAST shows the sprite mirrored.
 		if (pc.FACING_DIR == PlatformController.FACING_EAST)
 			transform.localScale = sRight;
 		else

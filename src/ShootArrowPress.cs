@@ -37,7 +37,7 @@ public class ShootArrowPress : MonoBehaviour {
     /// Weapons with the same ammunition type are grouped here, so a single pickup adds a clip to
     /// every weapon that uses that type.
     /// </summary>
-    Dictionary<AmmutionTypes, List<AmunitionConfig>> AmmunitionsCallbacks = new Dictionary<AmmutionTypes, List<AmunitionConfig>>();
+    Dictionary<AmmutionTypes, List<AmunitionConfig>> AmmunitionsByType = new Dictionary<AmmutionTypes, List<AmunitionConfig>>();
 
     public event ShotArrow onShootFail;
     public event ShotArrow onShoot;
@@ -84,14 +84,14 @@ public class ShootArrowPress : MonoBehaviour {
 
             List<AmunitionConfig> tmpList;
             
-            if( !AmmunitionsCallbacks.ContainsKey(a.ammunition.type) )
+            if( !AmmunitionsByType.ContainsKey(a.ammunition.type) )
             {
                 tmpList = new List<AmunitionConfig>();
-                AmmunitionsCallbacks.Add(a.ammunition.type, tmpList);
+                AmmunitionsByType.Add(a.ammunition.type, tmpList);
             }
             else
             {
-                tmpList = AmmunitionsCallbacks[a.ammunition.type];
+                tmpList = AmmunitionsByType[a.ammunition.type];
             }
 
             tmpList.Add(a.ammunition);
@@ -110,7 +110,7 @@ public class ShootArrowPress : MonoBehaviour {
     public void CollectAmmo(AmmutionTypes type)
     {
         List<AmunitionConfig> tmpList;
-        if( AmmunitionsCallbacks.TryGetValue(type, out tmpList) )
+        if( AmmunitionsByType.TryGetValue(type, out tmpList) )
         {
             foreach( AmunitionConfig ammo in tmpList )
             {

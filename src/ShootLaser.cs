@@ -113,7 +113,7 @@ public class ShootLaser : MonoBehaviour {
             CameraShakeVal[2] = 0.1f;
             BaseBehavior.MySendMessage("DoShakeCamera", CameraShakeVal, this);
 
-            // Facing left (FACING_DIR other than 1) turns the aim by 180 degrees.
+            // Facing left (FACING_DIR other than FACING_EAST) turns the aim by 180 degrees.
             float angle = ar.currentAngle + (pc.FACING_DIR == PlatformController.FACING_EAST ? 0 : 180);
             Vector3 startPos = ar.transform.localPosition;
 

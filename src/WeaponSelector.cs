@@ -22,10 +22,10 @@ public class WeaponSelector : MonoBehaviour {
 
         weapon.EnableArrow();
 
-        weapon.onReloadStarted += FazReload1;
-        weapon.onReloadEnded += FazReload2;
+        weapon.onReloadStarted += IniciaReload;
+        weapon.onReloadEnded += TerminaReload;
         // Changing weapon also ends the reload pose, so the bow never stays shifted.
-        weapon.onChangeWeapon += FazReload2;
+        weapon.onChangeWeapon += TerminaReload;
         weapon.onShootFail += ShootFail;
         weapon.onShootStartCharge += HandleWeapononShootStartCharge;
 
@@ -110,12 +110,12 @@ public class WeaponSelector : MonoBehaviour {
         ArmaSecundaria = false;
     }
 
-    void FazReload1(WeaponConfig weap) {
+    void IniciaReload(WeaponConfig weap) {
         EstaCarregando = true;
-        // The bow shifts 1 unit on x during a reload; FazReload2 restores it.
+        // The bow shifts 1 unit on x during a reload; TerminaReload restores it.
         arcoPosition.transform.localPosition = new Vector3(arcoDefaultPosition.x + 1f, arcoDefaultPosition.y, arcoDefaultPosition.z);
     }
-    void FazReload2(WeaponConfig weap) {
+    void TerminaReload(WeaponConfig weap) {
         EstaCarregando = false;
         arcoPosition.transform.localPosition = arcoDefaultPosition;
     }
