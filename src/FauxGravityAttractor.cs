@@ -34,28 +34,28 @@ public class FauxGravityAttractor : MonoBehaviour
         // BEGIN VECTOR NORMAL
 
         Vector3 origin = bodyTransform.position;
-        Vector3 m_down = -bodyTransform.up;
-        if(Physics.Raycast(origin, m_down, out hit, maxDistance)) {
+        Vector3 down = -bodyTransform.up;
+        if(Physics.Raycast(origin, down, out hit, maxDistance)) {
             normals[0] = hit.normal;
             normals[0].Normalize();
         }
 
-        if(Physics.Raycast(origin + radius*body.transform.right, m_down, out hit, maxDistance)) {
+        if(Physics.Raycast(origin + radius*body.transform.right, down, out hit, maxDistance)) {
             normals[1] = hit.normal;
             normals[1].Normalize();
         }
 
-        if(Physics.Raycast(origin - radius*body.transform.right, m_down, out hit, maxDistance)) {
+        if(Physics.Raycast(origin - radius*body.transform.right, down, out hit, maxDistance)) {
             normals[2] = hit.normal;
             normals[2].Normalize();
         }
 
-        if(Physics.Raycast(origin + radius*body.transform.forward, m_down, out hit, maxDistance)) {
+        if(Physics.Raycast(origin + radius*body.transform.forward, down, out hit, maxDistance)) {
             normals[3] = hit.normal;
             normals[3].Normalize();
         }
 
-        if(Physics.Raycast(origin - radius*body.transform.forward, m_down, out hit, maxDistance)) {
+        if(Physics.Raycast(origin - radius*body.transform.forward, down, out hit, maxDistance)) {
             normals[4] = hit.normal;
             normals[4].Normalize();
         }

@@ -99,7 +99,6 @@ public class FauxPlayerGravityBody : FauxGravityBody
 			m_Jumping = false;
 		}
 
-        Vector3 Projecao = Vector3.Project(rigidbody.velocity, transform.forward);
 		// Drag proportional to velocity damps all motion.
 		rigidbody.AddForce(-rigidbody.velocity*1.8f);
 	}

@@ -198,8 +198,7 @@ public class PathFinding
         GetPathNode(p0, p1, path);
 
         // caminho por pontos
-        LinkedList<Vector3> camFunnel = FunnelAlgorithm( path, pAux1, pAux2);
-        return camFunnel;
+        return FunnelAlgorithm( path, pAux1, pAux2);
     }
 
     /// <summary>
@@ -434,8 +433,7 @@ public class PathFinding
             {
                 // ponto de transição com anterior - centro da aresta
                 Vector3[] edge = polyList[path[i - 1]].AdjEdge[path[i]];
-                Vector3 t = (edge[0] + edge[1]) * 0.5f;
-                dcam.AddLast(t);
+                dcam.AddLast((edge[0] + edge[1]) * 0.5f);
             }
             dcam.AddLast(dest);
             return dcam;
@@ -711,9 +709,9 @@ public class PriorityQueue<P, V>
     {
         // SortedDictionary keys ascend, so the first key is the lowest priority; calling this on
         // an empty queue throws.
-        var pair = list.Keys.GetEnumerator();
-        pair.MoveNext();
-        var priority = pair.Current;
+        var keys = list.Keys.GetEnumerator();
+        keys.MoveNext();
+        var priority = keys.Current;
         LinkedList<V> queue = list[priority];
         V value = queue.First.Value;
         queue.RemoveFirst();
