@@ -14,8 +14,7 @@ public class CamShake : MonoBehaviour {
 		// While shaking, the position is also pulled back toward x and y zero at 150 units per
 		// second.
 		if(shaking){
-		Vector3 transicao = Vector3.MoveTowards(transform.position,new Vector3(0,0,transform.position.z),150*Time.deltaTime);
-		transform.position=transicao;
+		transform.position=Vector3.MoveTowards(transform.position,new Vector3(0,0,transform.position.z),150*Time.deltaTime);
 		}
 	}
 	

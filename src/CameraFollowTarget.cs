@@ -38,8 +38,7 @@ public class CameraFollowTarget : MonoBehaviour {
 		if (target!=null){
 			// Camera z is kept, so only x and y follow the target.
 			Vector3 targetpos= new Vector3(target.position.x+Offset.x,target.position.y+Offset.y, transform.position.z);
-			Vector3 dif = transform.position-targetpos;
-			float distance =dif.magnitude;
+			float distance =(transform.position-targetpos).magnitude;
 			// Capping the distance caps speed: the step is followRate times distance times
 			// deltaTime, so with the defaults at most 200 units per second.
 			if (distance>maxDistance){

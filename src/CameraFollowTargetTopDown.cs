@@ -83,8 +83,7 @@ public class CameraFollowTargetTopDown : MonoBehaviour {
 	}
 	void FollowCamera(){
 		Vector3 targetpos= new Vector3(target.position.x+Offset.x,target.position.y+Offset.y, transform.position.z);
-		Vector3 dif = transform.position-targetpos;
-		float distance =dif.magnitude;
+		float distance =(transform.position-targetpos).magnitude;
 		if (distance>maxDistance){
 			distance=maxDistance;
 		}

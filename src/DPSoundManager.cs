@@ -238,10 +238,9 @@ public class DPSoundManager : MonoBehaviour {
     {
         // marca de fade
         AudioSource src = audioSources[setName];
-        FadeSource fonteFade = fadeSets[setName];
 
         // faz o fade
-        fonteFade.FadeSet(src, valueTo, time, stop);
+        fadeSets[setName].FadeSet(src, valueTo, time, stop);
 
     }
 

@@ -42,14 +42,13 @@ public class GraphicAnimated : Graphic {
             return animations[animation];
         }
 
-        AnimationSprite current = animations[animation];
-        currentAnimation = current;
+        currentAnimation = animations[animation];
         currentAnimation.ResetTimer();
         // The start frame wraps, e.g. frame 5 with 3 frames starts at index 2. An animation with
         // no frames throws here.
-        currentAnimation.currentFrameIndex = frame % current.NumOfFrames();
+        currentAnimation.currentFrameIndex = frame % currentAnimation.NumOfFrames();
         currentAnimation.completed = false;
-        return current;
+        return currentAnimation;
     }
     public override void Render(float worldX, float worldY, float layer,DPEntity e) {
         if (currentAnimation == null) {

@@ -12,16 +12,14 @@ public class TestParse : MonoBehaviour {
             Parse.ParseAnalytics.TrackAppOpenedAsync();
         }
         if (tipo == ParseTipo.StartGame) {
-            float tempo = Time.time;
             Parse.ParseObject testObject = new Parse.ParseObject("InicioJogo");
-            testObject["Tempo"] = tempo;
+            testObject["Tempo"] = Time.time;
             testObject["ident"] = SystemInfo.deviceUniqueIdentifier;
             testObject.SaveAsync();
         }
         if (tipo == ParseTipo.EndGame) {
-            float tempo = Time.time;
             Parse.ParseObject testObject = new Parse.ParseObject("FimJogo");
-            testObject["Tempo"] = tempo;
+            testObject["Tempo"] = Time.time;
             testObject["ident"] = SystemInfo.deviceUniqueIdentifier;
             testObject.SaveAsync();
         }
