@@ -28,10 +28,10 @@ public class BlitRT : MonoBehaviour
 	{
 		if (Input.GetKeyDown(KeyCode.F2))
 		{
-			var a = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
-			a.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
-			var imgAsPng = a.EncodeToPNG();
-			Destroy(a);
+			var screenshot = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
+			screenshot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
+			var imgAsPng = screenshot.EncodeToPNG();
+			Destroy(screenshot);
 			string path = "test2.png";
 			File.WriteAllBytes(path, imgAsPng);
 			Debug.Log(string.Format("Took screenshot to: {0}", path));
@@ -44,15 +44,15 @@ public class BlitRT : MonoBehaviour
 		if (Input.GetKeyDown(KeyCode.F1))
 		{
 			// F1 captures cam's low-resolution 320x180 target; F2 captures the screen.
-			var a = new Texture2D(TargetWidth, TargetHeight, TextureFormat.RGB24, false);
+			var screenshot = new Texture2D(TargetWidth, TargetHeight, TextureFormat.RGB24, false);
 			cam.Render();
 			// ReadPixels reads from the active render texture, so the target is bound only while
 			// reading.
 			RenderTexture.active = cam.targetTexture;
-			a.ReadPixels(new Rect(0, 0, TargetWidth, TargetHeight), 0, 0);
+			screenshot.ReadPixels(new Rect(0, 0, TargetWidth, TargetHeight), 0, 0);
 			RenderTexture.active = null;
-			var imgAsPng = a.EncodeToPNG();
-			Destroy(a);
+			var imgAsPng = screenshot.EncodeToPNG();
+			Destroy(screenshot);
 			string path = "test.png";
 			File.WriteAllBytes(path, imgAsPng);
 			Debug.Log(string.Format("Took screenshot to: {0}", path));

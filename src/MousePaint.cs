@@ -456,13 +456,13 @@ public class MousePaint : MonoBehaviour {
 	
 	void SetupMesh ()
 	{
-		float ZScale=0.0f;
+		float z=0.0f;
 		Vector3[] vertices = new Vector3[4]
 		{
-			new Vector3(0, 0, ZScale),
-			new Vector3(TextureWidth, 0, ZScale),
-			new Vector3(0, TextureHeight, ZScale),
-			new Vector3(TextureWidth, TextureHeight, ZScale)
+			new Vector3(0, 0, z),
+			new Vector3(TextureWidth, 0, z),
+			new Vector3(0, TextureHeight, z),
+			new Vector3(TextureWidth, TextureHeight, z)
 		};
 		
 		

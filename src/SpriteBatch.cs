@@ -122,7 +122,7 @@ public class SpriteBatch : MonoBehaviour
     /// "&lt;image name before the first dot&gt;_normal" and "_spec" in Resources. It relies on
     /// textList already holding every atlas image name, which is why LoadSpriteData calls it last.
     /// </summary>
-    void LoadNormapmaps()
+    void LoadNormalmaps()
     {
         //Normalmaps
         if (shaderMode == ShaderMode.ShaderTransparentShadowNormalmap)
@@ -243,7 +243,7 @@ public class SpriteBatch : MonoBehaviour
         }
 
         // Must come after the loop so textList holds every atlas image.
-        LoadNormapmaps();
+        LoadNormalmaps();
     }
 
 
