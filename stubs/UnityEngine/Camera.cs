@@ -4,7 +4,7 @@ namespace UnityEngine
 {
     public partial class Camera : Behaviour
     {
-        RenderTexture m_ScreenBuffer;
+        RenderTexture m_RenderedImage;
         bool m_Rendering;
 
         public float orthographicSize = 5f;
@@ -47,11 +47,11 @@ namespace UnityEngine
             }
         }
 
-        internal RenderTexture ScreenBuffer()
+        internal RenderTexture RenderedImage()
         {
-            if (m_ScreenBuffer == null || m_ScreenBuffer.width != pixelWidth || m_ScreenBuffer.height != pixelHeight)
-                m_ScreenBuffer = new RenderTexture(pixelWidth, pixelHeight, 24);
-            return m_ScreenBuffer;
+            if (m_RenderedImage == null || m_RenderedImage.width != pixelWidth || m_RenderedImage.height != pixelHeight)
+                m_RenderedImage = new RenderTexture(pixelWidth, pixelHeight, 24);
+            return m_RenderedImage;
         }
 
         // Orthographic only: the half extents of the view.

@@ -724,7 +724,7 @@ namespace UnityEngine
             foreach (MonoBehaviour b in cam.gameObject.GetComponents<MonoBehaviour>())
             {
                 if (b.enabled && b.m_Awoken)
-                    Call(b, "OnRenderImage", cam.ScreenBuffer(), cam.targetTexture);
+                    Call(b, "OnRenderImage", cam.RenderedImage(), cam.targetTexture);
             }
             Deliver(cam.gameObject, "OnPostRender", null);
             InDrawingFrame = outer;
