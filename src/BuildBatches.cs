@@ -13,7 +13,7 @@ public class BuildBatches : MonoBehaviour
 
 	public static bool IsInLayerMask(GameObject obj, LayerMask mask)
 	{
-		// Layer 5 checks bit 32 of the mask.
+		// Layer 5 checks bit 5, of value 32, of the mask.
 		return ((mask.value & (1<<obj.layer)) > 0);
 	}
 

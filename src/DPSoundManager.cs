@@ -271,9 +271,8 @@ public class DPSoundManager : MonoBehaviour {
         SoundSet set = null;
         if (audioSets.TryGetValue(setName, out set))
         {
-            AudioClip clip = null;
             // An empty clips list throws here before the null check is reached.
-            clip = set.clips[0];
+            AudioClip clip = set.clips[0];
             if (clip != null)
             {
                 AudioSource src = audioSources[setName];
